@@ -1,0 +1,192 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Resources;
+using System.Globalization;
+
+[GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
+[DebuggerNonUserCode]
+internal sealed class LocalizedStrings
+{
+    private static ResourceManager resourceManager;
+    private static CultureInfo resourceCulture;
+    internal LocalizedStrings()
+    {
+    }
+
+    internal static ResourceManager GetResourceManager()
+    {
+        if ((object)resourceManager == null)
+            resourceManager = new ResourceManager("PrineVio.NFC.Droid.App.ac", typeof(LocalizedStrings).Assembly);
+        return resourceManager;
+    }
+
+    internal static CultureInfo GetCulture()
+    {
+        return resourceCulture;
+    }
+
+    internal static void SetCulture(CultureInfo value)
+    {
+        resourceCulture = value;
+    }
+
+    internal static string GetResourceText01()
+    {
+        return GetResourceManager().GetString("CannotBlockReader", resourceCulture);
+    }
+
+    internal static string GetResourceText02()
+    {
+        return GetResourceManager().GetString("CannotSendAPDUError", resourceCulture);
+    }
+
+    internal static string GetResourceText03()
+    {
+        return GetResourceManager().GetString("EAccessTokenExpiredError", resourceCulture);
+    }
+
+    internal static string GetResourceText04()
+    {
+        return GetResourceManager().GetString("EAccessTokenExpiredMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText05()
+    {
+        return GetResourceManager().GetString("EAlreadyDonatedError", resourceCulture);
+    }
+
+    internal static string GetResourceText06()
+    {
+        return GetResourceManager().GetString("EAlreadyDonatedMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText07()
+    {
+        return GetResourceManager().GetString("EDataFileNotFoundError", resourceCulture);
+    }
+
+    internal static string GetResourceText08()
+    {
+        return GetResourceManager().GetString("EDataFileNotFoundMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText09()
+    {
+        return GetResourceManager().GetString("EEncDecFileError", resourceCulture);
+    }
+
+    internal static string GetResourceText10()
+    {
+        return GetResourceManager().GetString("EEncDecFileMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText11()
+    {
+        return GetResourceManager().GetString("EExceedBloodBagVolumeError", resourceCulture);
+    }
+
+    internal static string GetResourceText12()
+    {
+        return GetResourceManager().GetString("EExceedBloodBagVolumeMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText13()
+    {
+        return GetResourceManager().GetString("EInvalidAuthService", resourceCulture);
+    }
+
+    internal static string GetResourceText14()
+    {
+        return GetResourceManager().GetString("EInvalidBarcodeError", resourceCulture);
+    }
+
+    internal static string GetResourceText15()
+    {
+        return GetResourceManager().GetString("EInvalidBarcodeMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText16()
+    {
+        return GetResourceManager().GetString("EInvalidDataBackendError", resourceCulture);
+    }
+
+    internal static string GetResourceText17()
+    {
+        return GetResourceManager().GetString("EInvalidDataBackendMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText18()
+    {
+        return GetResourceManager().GetString("EInvalidDataIDTokenError", resourceCulture);
+    }
+
+    internal static string GetResourceText19()
+    {
+        return GetResourceManager().GetString("EInvalidDataIDTokenMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText20()
+    {
+        return GetResourceManager().GetString("EInvalidDataTicketTokenError", resourceCulture);
+    }
+
+    internal static string GetResourceText21()
+    {
+        return GetResourceManager().GetString("EInvalidDataTicketTokenMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText22()
+    {
+        return GetResourceManager().GetString("EInvalidDeviceNameError", resourceCulture);
+    }
+
+    internal static string GetResourceText23()
+    {
+        return GetResourceManager().GetString("EInvalidDeviceNameMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText24()
+    {
+        return GetResourceManager().GetString("EInvalidDeviceNameMessage2", resourceCulture);
+    }
+
+    internal static string GetResourceText25()
+    {
+        return GetResourceManager().GetString("EInvalidDeviceRestApiVersionError", resourceCulture);
+    }
+
+    internal static string GetResourceText26()
+    {
+        return GetResourceManager().GetString("EInvalidDeviceRestApiVersionErrorMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText27()
+    {
+        return GetResourceManager().GetString("EInvalidSecurityTokenError", resourceCulture);
+    }
+
+    internal static string GetResourceText28()
+    {
+        return GetResourceManager().GetString("EInvalidSecurityTokenError2", resourceCulture);
+    }
+
+    internal static string GetResourceText29()
+    {
+        return GetResourceManager().GetString("EInvalidSecurityTokenMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText30()
+    {
+        return GetResourceManager().GetString("ERegisterRequestTimeoutMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText31()
+    {
+        return GetResourceManager().GetString("EServerErrorMessage", resourceCulture);
+    }
+
+    internal static string GetResourceText32()
+    {
+        return GetResourceManager().GetString("EServerMaintenanceMessage", resourceCulture);
+    }
+}

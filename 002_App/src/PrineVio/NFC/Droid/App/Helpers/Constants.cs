@@ -1,0 +1,16 @@
+namespace PrineVio.NFC.Droid.App.Helpers
+{
+    /// <summary>
+    ///     Constant class is used to create constant objects so they can be injected where needed.
+    /// </summary>
+    public class Constants
+    {
+        /// <summary>
+        /// Name of the folder under the app files path that holds the app data.
+        /// </summary>
+        public const string FILES_DIRECTORY_NAME = "PrineVio_Data";
+
+        public const string API_TOKEN_FILE_NAME = "NFC_Module_Retail_Api_Token.txt";
+
+    }
+}

@@ -1,0 +1,26 @@
+using PrineVio.NFC.Droid.App;
+using PrineVio.NFC.Droid.Utilities;
+using Xamarin.Essentials;
+using System.IO;
+using static System.IO.Directory;
+
+namespace PrineVio.NFC.Droid.App.Helpers
+{
+    public class FileSystemHelper
+    {
+        public FileSystemHelper()
+        {
+        }
+
+        /// <summary>
+        /// This static method is used to create and return the path inside the app files directory.
+        /// </summary>
+        /// <returns>string: Path</returns>
+        internal static string GetApiTokenFilePath()
+        {
+            // Returns the data folder path, not the token file path; the token file name is not
+            // appended here, and nothing here creates the folder.
+            return Path.Combine(PrineVio.NFC.Droid.Utilities.FileSystem.GetAppFilesPath(AppInfo.PackageName), Constants.FILES_DIRECTORY_NAME);
+        }
+    }
+}

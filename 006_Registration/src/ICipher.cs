@@ -1,0 +1,9 @@
+/// <summary>
+/// Reversible string encryption shared by local storage and the service request.
+/// </summary>
+internal interface ICipher
+{
+    string Decrypt(string value);
+
+    string Encrypt(string value);
+}
