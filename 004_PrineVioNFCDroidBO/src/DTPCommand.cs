@@ -207,7 +207,7 @@ namespace PrineVio.NFC.Droid.BO
                 // Derived from SourceAddress twice, two zero bytes, and the low three bytes of
                 // systemId twice: 4+4+2+3+3 = 16 bytes.
                 var cbcData = BitConverter.GetBytes(SourceAddress).Concat(BitConverter.GetBytes(SourceAddress)).Concat(new byte[2]).Concat(BitConverter.GetBytes(systemId).Take(3)).Concat(BitConverter.GetBytes(systemId).Take(3)).ToArray();
-                Data = UTLCryptWrapper.EncryptCBC(Data, null, cbcData);
+                Data = EncryptionHelper.EncryptArrCBC(Data, null, cbcData);
                 // DataLength still holds the plaintext length. The encrypted block may be longer,
                 // and readers round the length up to 16.
                 outData.AddRange(Data);

@@ -18,12 +18,12 @@ namespace PrineVio.NFC.Droid.BO
 
         /// <summary>
         /// The event body is three zero bytes, the event code, the current time as seconds, and the
-        /// flags, padded to 14 bytes. The protocol header is fixed bytes, not built through
-        /// DTPCommand.
+        /// flags, padded to the 17 bytes that the header declares (0x11). The protocol header is
+        /// fixed bytes, not built through DTPCommand.
         /// </summary>
         public byte[] CreateGetEventCommand(BO.Enums.AutoEventCode eventCode, UInt16 eventFlags)
         {
-            byte[] endData = new byte[3].Concat(new byte[]{(byte)eventCode}).Concat(DateTime.Now.ToByteArrayAsSeconds(true)).Concat(BitConverter.GetBytes(eventFlags)).ToArray().PadRight(14, 0x00);
+            byte[] endData = new byte[3].Concat(new byte[]{(byte)eventCode}).Concat(DateTime.Now.ToByteArrayAsSeconds(true)).Concat(BitConverter.GetBytes(eventFlags)).ToArray().PadRight(17, (byte)0x00);
             byte[] protocolData = new byte[] { 0x00, 0x10, 0x01, 0x11, 0x00 }.Concat(endData).ToArray();
             byte[] crc = BitConverter.GetBytes(protocolData.CRC16());
 

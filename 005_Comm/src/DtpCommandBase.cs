@@ -18,10 +18,10 @@ internal abstract class DtpCommandBase
         var dtpCommand = new DTPCommand
         {
             CommandCode = new byte[] { 0x11, 0x0B },
-            CommandDirection = CommandDirection.From,
-            UseSequenceNumber = UseSequenceNumber.False,
-            UseSourceDestinationAddress = UseSourceDestinationAddress.False,
-            UseTypeOfFrame = UseTypeOfFrame.False,
+            CommandDirection = CommandDirection.Request,
+            UseSequenceNumber = UseSequenceNumber.Off,
+            UseSourceDestinationAddress = UseSourceDestinationAddress.Off,
+            UseTypeOfFrame = UseTypeOfFrame.Off,
             Data = new byte[] { 0x00, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 }
         };
 
@@ -34,10 +34,10 @@ internal abstract class DtpCommandBase
         var dtpCommand = new DTPCommand
         {
             CommandCode = new byte[] { 0x11, 0x0D },
-            CommandDirection = CommandDirection.From,
-            UseSequenceNumber = UseSequenceNumber.False,
-            UseSourceDestinationAddress = UseSourceDestinationAddress.False,
-            UseTypeOfFrame = UseTypeOfFrame.False,
+            CommandDirection = CommandDirection.Request,
+            UseSequenceNumber = UseSequenceNumber.Off,
+            UseSourceDestinationAddress = UseSourceDestinationAddress.Off,
+            UseTypeOfFrame = UseTypeOfFrame.Off,
             Data = new byte[] { 0x00, 0x02 }
         };
 
@@ -77,10 +77,10 @@ internal abstract class DtpCommandBase
         var dtpCommand = new DTPCommand
         {
             CommandCode = new byte[] { 0x11, 0x0D },
-            CommandDirection = CommandDirection.From,
-            UseSequenceNumber = UseSequenceNumber.False,
-            UseSourceDestinationAddress = UseSourceDestinationAddress.False,
-            UseTypeOfFrame = UseTypeOfFrame.False,
+            CommandDirection = CommandDirection.Request,
+            UseSequenceNumber = UseSequenceNumber.Off,
+            UseSourceDestinationAddress = UseSourceDestinationAddress.Off,
+            UseTypeOfFrame = UseTypeOfFrame.Off,
             Data = data
         };
 
@@ -125,10 +125,10 @@ internal abstract class DtpCommandBase
         var dtpCommand = new DTPCommand
         {
             CommandCode = new byte[] { 0x11, 0x18 },
-            CommandDirection = CommandDirection.From,
-            UseSequenceNumber = UseSequenceNumber.False,
-            UseSourceDestinationAddress = UseSourceDestinationAddress.False,
-            UseTypeOfFrame = UseTypeOfFrame.False,
+            CommandDirection = CommandDirection.Request,
+            UseSequenceNumber = UseSequenceNumber.Off,
+            UseSourceDestinationAddress = UseSourceDestinationAddress.Off,
+            UseTypeOfFrame = UseTypeOfFrame.Off,
             Data = pins.ToArray()
         };
 
@@ -142,13 +142,13 @@ internal abstract class DtpCommandBase
 
         switch (workingMode)
         {
-            case WorkingMode.Normal:
+            case WorkingMode.Standard:
                 m1 = 0xFF;
                 break;
-            case WorkingMode.Tele:
+            case WorkingMode.Emptied:
                 m1 = 0x1E;
                 break;
-            case WorkingMode.Cdma:
+            case WorkingMode.Neutral:
                 m1 = 0xDE;
                 break;
         }
@@ -156,10 +156,10 @@ internal abstract class DtpCommandBase
         var dtpCommand = new DTPCommand
         {
             CommandCode = new byte[] { 0x11, 0x11 },
-            CommandDirection = CommandDirection.From,
-            UseSequenceNumber = UseSequenceNumber.False,
-            UseSourceDestinationAddress = UseSourceDestinationAddress.False,
-            UseTypeOfFrame = UseTypeOfFrame.False,
+            CommandDirection = CommandDirection.Request,
+            UseSequenceNumber = UseSequenceNumber.Off,
+            UseSourceDestinationAddress = UseSourceDestinationAddress.Off,
+            UseTypeOfFrame = UseTypeOfFrame.Off,
             Data = new byte[] { 0x00, (byte)workingMode, m1, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 }
         };
 
@@ -174,10 +174,10 @@ internal abstract class DtpCommandBase
         var dtpCommand = new DTPCommand
         {
             CommandCode = new byte[] { 0x11, 0x10 },
-            CommandDirection = CommandDirection.From,
-            UseSequenceNumber = UseSequenceNumber.False,
-            UseSourceDestinationAddress = UseSourceDestinationAddress.False,
-            UseTypeOfFrame = UseTypeOfFrame.False,
+            CommandDirection = CommandDirection.Request,
+            UseSequenceNumber = UseSequenceNumber.Off,
+            UseSourceDestinationAddress = UseSourceDestinationAddress.Off,
+            UseTypeOfFrame = UseTypeOfFrame.Off,
             Data = utc
         };
 
@@ -190,10 +190,10 @@ internal abstract class DtpCommandBase
         var dtpCommand = new DTPCommand
         {
             CommandCode = new byte[] { 0x02, 0x00 },
-            CommandDirection = CommandDirection.From,
-            UseSequenceNumber = UseSequenceNumber.False,
-            UseSourceDestinationAddress = UseSourceDestinationAddress.False,
-            UseTypeOfFrame = UseTypeOfFrame.False
+            CommandDirection = CommandDirection.Request,
+            UseSequenceNumber = UseSequenceNumber.Off,
+            UseSourceDestinationAddress = UseSourceDestinationAddress.Off,
+            UseTypeOfFrame = UseTypeOfFrame.Off
         };
 
         return dtpCommand.GetNFCByteArray();

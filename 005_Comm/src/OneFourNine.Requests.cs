@@ -14,7 +14,7 @@ internal sealed class ShipmentPayloadBuilder : DtpCommandBase
 	/// Payload order is fixed: working mode, device info, status, destination PINs, master codes,
 	/// time sync, init; reordering changes the command sequence the device receives.
 	/// </summary>
-	internal override byte [ ] CreatePdu ( Shipment shipment , uint timestamp )
+	internal override byte [ ] CreateTeleControlCommand ( Shipment shipment , uint timestamp )
 	{
 		if ( shipment is null )
 			return Array.Empty<byte> ( );
@@ -28,7 +28,7 @@ internal sealed class ShipmentPayloadBuilder : DtpCommandBase
 		IEnumerable<string> masterCodes = shipment?.Containers?.FirstOrDefault ( x => x.Sensor != Sensor.Barcode )?.SecurityLock?.MasterCodes;
 
 		return pinList
-			.Concat ( BuildWorkingModeCommand ( WorkingMode.Short ) )
+			.Concat ( BuildWorkingModeCommand ( WorkingMode.Sealed ) )
 			.Concat ( BuildDeviceInfoCommand ( ) )
 			.Concat ( BuildStatusCommand ( ) )
 			.Concat ( BuildPinCodesCommand ( pins ) )

@@ -15,7 +15,7 @@ internal sealed class ProtocolFile : DtpCommandBase
     /// <param name="shipment">The shipment.</param>
     /// <param name="tenantId">The tenant id.</param>
     /// <returns></returns>
-    internal override byte[] CreateAllowlist(Shipment shipment, uint tenantId)
+    internal override byte[] CreateTeleControlCommand(Shipment shipment, uint tenantId)
     {
         // A null shipment yields an empty file rather than an exception.
         if (shipment is null)
@@ -32,7 +32,7 @@ internal sealed class ProtocolFile : DtpCommandBase
             .Concat(shipment?.Tenant?.Maintenance?.Pins?.Where(p => p != null) ?? Enumerable.Empty<ulong?>());
 
         return result
-            .Concat(BuildWorkingModeCommand(WorkingMode.Write))
+            .Concat(BuildWorkingModeCommand(WorkingMode.Assigned))
             .Concat(BuildDeviceInfoCommand())
             .Concat(BuildPinCodesCommand(additionalPins))
             .Concat(BuildTimeSyncCommand())

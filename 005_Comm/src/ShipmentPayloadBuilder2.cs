@@ -36,7 +36,7 @@ internal sealed class ShipmentPayloadBuilder2 : DtpCommandBase
 
         var masterCodes = lock0?.MasterCodes;
 
-        ret.AddRange(BuildWorkingModeCommand(WorkingMode.Tele));
+        ret.AddRange(BuildWorkingModeCommand(WorkingMode.Emptied));
 
         ret.AddRange(BuildDeviceInfoCommand());
 

@@ -20,7 +20,7 @@ namespace PrineVio.NFC.Droid.BO.Helpers
 			{
 				byte[] iv = System.BitConverter.GetBytes(serialNumber).Concat(System.BitConverter.GetBytes(serialNumber)).Concat(new byte[2]).Concat(System.BitConverter.GetBytes(systemId).Take(3)).Concat(System.BitConverter.GetBytes(systemId).Take(3)).ToArray();
 
-				result = AesCcmCipher.AES_CCM_256_Encrypt(data, _seed, null, iv);
+				result = EncryptionHelper.EncryptArrCBC(data, _seed, null, iv);
 			}
 			catch (Exception)
 			{
@@ -38,7 +38,7 @@ namespace PrineVio.NFC.Droid.BO.Helpers
 			{
 				byte[] iv = System.BitConverter.GetBytes(serialNumber).Concat(System.BitConverter.GetBytes(serialNumber)).Concat(new byte[2]).Concat(System.BitConverter.GetBytes(systemId).Take(3)).Concat(System.BitConverter.GetBytes(systemId).Take(3)).ToArray();
 
-				result = AesCcmCipher.AES_CCM_256_Decrypt(data, _seed, null, iv);
+				result = EncryptionHelper.DecryptArrCBC(data, _seed, null, iv);
 			}
 			catch (Exception)
 			{

@@ -1,4 +1,3 @@
-using BRIDALIA.SCL.Extensions.LoggerExtensions;
 using BRIDALIA.Loggers;
 using System;
 using System.Collections.Generic;
@@ -46,6 +45,15 @@ namespace PrineVio.NFC.Droid.BO.Retail
             set { _LockData = value; }
         }
         /// <summary>
+        /// Verification data of the lock, cleared together with LockData.
+        /// </summary>
+        private List<byte[]> _LockVerification;
+        public List<byte[]> LockVerification
+        {
+            get { return _LockVerification; }
+            set { _LockVerification = value; }
+        }
+        /// <summary>
         /// List of generated Mastercodes
         /// </summary>
         private List<string> _MastercodesList;
@@ -90,6 +98,14 @@ namespace PrineVio.NFC.Droid.BO.Retail
             set { _LastSuccsesfullyModifiedState = value; }
         }
 
+
+        /// <summary>
+        /// Readies the given lock of a new shipment: its master codes are generated once.
+        /// </summary>
+        public void AutoRecognizeObsoletLock(SecurityLock securityLock)
+        {
+            securityLock.GenerateMasterCodes();
+        }
 
         public void GenerateMasterCodes()
         {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PrineVio.NFC.Droid.BO.Storage.Parser.File.Formats;
 using Newtonsoft.Json;
 
 namespace PrineVio.NFC.Droid.BO.Retail

@@ -45,6 +45,19 @@ namespace PrineVio.Registration.Models
         public DateTime SystemDate { get; set; }
     }
 
+    /// <summary>
+    /// Wraps the encrypted request sent to the licence service.
+    /// </summary>
+    public class DataHolder<T>
+    {
+        public DataHolder(T data)
+        {
+            Data = data;
+        }
+
+        public T Data { get; set; }
+    }
+
     public class RegistrationResponse
     {
         [DataMember(Name = "status")]

@@ -362,7 +362,7 @@ namespace PrineVio.NFC.Droid.App
 
                             break;
                         case Command.ReturnShipment:
-                        case Command.CorrectReturnShipment:
+                        case Command.ContainerReturned:
                             break;
                     }
                 
@@ -436,7 +436,7 @@ namespace PrineVio.NFC.Droid.App
 
         public int GetContainerIndex(LockData lockData)
         {
-            return shipment.Containers.IndexOf(shipment.Containers.ToList().Find(e => e.SecurityLock.LockData.SequenceEqual(lockData.ToByteArray())));
+            return shipment.Containers.IndexOf(shipment.Containers.ToList().Find(e => e.SLId == lockData.SLId));
         }
 
         #endregion public
@@ -674,7 +674,7 @@ namespace PrineVio.NFC.Droid.App
                         }
                         else
                         {
-                            containerListViewAdapter = new ContainerListViewAdapter(this, shipment.Containers.OrderBy(e => e.IsReturned).ThenByDescending(e => e.SecurityLock.LastSuccsesfullyModifiedState).ToList(), Command.CorrectReturnShipment);
+                            containerListViewAdapter = new ContainerListViewAdapter(this, shipment.Containers.OrderBy(e => e.IsReturned).ThenByDescending(e => e.SecurityLock.LastSuccsesfullyModifiedState).ToList(), Command.ContainerReturned);
                         }
 
                         listView.Adapter = containerListViewAdapter;
@@ -766,7 +766,7 @@ namespace PrineVio.NFC.Droid.App
                         lockData = await Communication.Instance.UnregisterAsync(ndef, deviceKey, userKey, lockDataBytes, linkedToTms);
                         break;
                     case Command.ReturnShipment:
-                    case Command.CorrectReturnShipment:
+                    case Command.ContainerReturned:
                         lockData = await Communication.Instance.ReturnShipmentAsync(ndef, shipment);
 
                         shipmentProvider.ApplyLockData(ref shipment, lockData);
@@ -783,7 +783,7 @@ namespace PrineVio.NFC.Droid.App
                         RefreshContainerListView();
 
                         break;
-                    case Command.UnregisterContainer:
+                    case Command.UnregisterSLId:
                         lockData = await Communication.Instance.UnregisterAsync(deviceKey, userKey, erpSystemId);
                         break;
                     case Command.Identify:
@@ -914,7 +914,7 @@ namespace PrineVio.NFC.Droid.App
             {
                 if (shipment != null && shipment.Containers != null && shipment.Containers.Any())
                 {
-                    Container container = shipment.Containers.ToList().Find(e => e.SecurityLock.LockData.SequenceEqual(lockData.ToByteArray()));
+                    Container container = shipment.Containers.ToList().Find(e => e.SLId == lockData.SLId);
 
                     DialogHelpers.ShowToast(MessageType.Success, string.Format(LocalizedStrings.GetResourceText01(), (string.IsNullOrEmpty(container.Name)) ? lockData.SLId.ToString() : container.Name), 10000);
                 }
@@ -957,7 +957,7 @@ namespace PrineVio.NFC.Droid.App
             {
                 ApplicationLogger.LogFolder = FileSystem.GetAppFilesPath(AppInfo.PackageName);
                 ApplicationLogger.LogPrefix = StringResolver.Decode(-1132516042);
-                ApplicationLogger.Level = ApplicationLogger.LogLevel.Debug;
+                ApplicationLogger.Level = ApplicationLogger.LogLevel.DEBUG;
 
                 ApplicationLogger.LogInfo("logger initialized");
             }

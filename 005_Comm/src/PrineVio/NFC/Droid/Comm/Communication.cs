@@ -249,14 +249,14 @@ namespace PrineVio.NFC.Droid.Comm
                         // do writing only if desired by the application
                         if (doWriting)
                         {
-                            var stateMachineData = GetCommonLockData(_commonLockData, containerTypeLockData, null, newOrUpdatedLockData, WorkingMode.Register);
+                            var stateMachineData = GetCommonLockData(_commonLockData, containerTypeLockData, null, newOrUpdatedLockData, WorkingMode.Neutral);
 
                             // write data to chip
                             await WriteData(ndef, stateMachineData);
 
                             // write log of state change
-                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.Registration, 0);
-                            newOrUpdatedLockData.State = State.Registered;
+                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.ContainerMaintenance, 0);
+                            newOrUpdatedLockData.State = State.Verified;
                         }
                         return newOrUpdatedLockData;
                     }
@@ -316,13 +316,13 @@ namespace PrineVio.NFC.Droid.Comm
                         // do writing if desired
                         if (writeAllowed)
                         {
-                            var stateMachineData = GetCommonLockData(_commonLockData, _containerTypeLockDataItems, _locationLockData, newOrUpdatedLockData, WorkingMode.Submit);
+                            var stateMachineData = GetCommonLockData(_commonLockData, _containerTypeLockDataItems, _locationLockData, newOrUpdatedLockData, WorkingMode.Assigned);
 
                             // write data to chip
                             await WriteData(ndef, stateMachineData);
 
                             // write log of state change
-                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.Submit);
+                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.CustomerTransfering);
                             newOrUpdatedLockData.State = State.Submitted;
                             newOrUpdatedLockData.ProtectionClass = _locationLockData.ProtectionClass;
                             newOrUpdatedLockData.MaterialNo = _locationLockData.MaterialNo;
@@ -402,10 +402,10 @@ namespace PrineVio.NFC.Droid.Comm
                             await WriteData(ndef, newLockDataState);
 
                             // write log, because the data is successful written in the chip
-                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.SubmitCorrection);
+                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.CustomerRevoking);
 
                             // update chip state
-                            newOrUpdatedLockData.State = State.Registered;
+                            newOrUpdatedLockData.State = State.Verified;
                         }
 
                         // remove session
@@ -477,14 +477,14 @@ namespace PrineVio.NFC.Droid.Comm
                         if (doWriting)
                         {
                             var stateMachineData = GetCommonLockData(_commonLockData, _containerTypeLockDataItems,
-                                _locationLockData, newOrUpdatedLockData, WorkingMode.Pickup);
+                                _locationLockData, newOrUpdatedLockData, WorkingMode.Sealed);
 
                             // write data to chip
                             await WriteData(ndef, stateMachineData);
 
                             // write log of state change
-                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.Pickup);
-                            newOrUpdatedLockData.State = State.Pickup;
+                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.CustomerRemoving);
+                            newOrUpdatedLockData.State = State.PickedUp;
                             newOrUpdatedLockData.ProtectionClass = _locationLockData.ProtectionClass;
                             newOrUpdatedLockData.MaterialNo = _locationLockData.MaterialNo;
                         }
@@ -544,7 +544,7 @@ namespace PrineVio.NFC.Droid.Comm
 
                         // The system id and supply point lookup id are taken from the tag payload
                         // and then used to fetch the matching location lock data.
-                        LockData.GetParameters(lastLockDataState, ref systemId, ref supplyPointLookupId);
+                        LockData.GetParameters(lastLockDataState, out systemId, out supplyPointLookupId);
 
                         var locationLockData = await getLocationLockData(systemId, supplyPointLookupId);
                         _locationLockData = TryGetCommonLockData<LocationLockData>(locationLockData);
@@ -565,14 +565,14 @@ namespace PrineVio.NFC.Droid.Comm
                         if (doWriting)
                         {
                             var stateMachineData = GetCommonLockData(_commonLockData, _containerTypeLockDataItems,
-                                _locationLockData, newOrUpdatedLockData, WorkingMode.Pickup);
+                                _locationLockData, newOrUpdatedLockData, WorkingMode.Sealed);
 
                             // write data to chip
                             await Nfc.WriteTagAsync(stateMachineData, -1);
 
                             // write log of state change
-                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.Pickup);
-                            newOrUpdatedLockData.State = State.Pickup;
+                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.CustomerRemoving);
+                            newOrUpdatedLockData.State = State.PickedUp;
                             newOrUpdatedLockData.ProtectionClass = _locationLockData.ProtectionClass;
                             newOrUpdatedLockData.MaterialNo = _locationLockData.MaterialNo;
                         }
@@ -648,7 +648,7 @@ namespace PrineVio.NFC.Droid.Comm
                             await WriteData(ndef, newLockDataState);
 
                             // write log, because the data is successful written in the chip
-                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.PickupCorrection);
+                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.CustomerPickupRevoking);
 
                             // update chip state from the last pickup session
                             newOrUpdatedLockData.State = LockData.GetStateFromWorkingMode(newOrUpdatedLockData.PickupHandshakeCommand.WorkingMode);
@@ -693,9 +693,9 @@ namespace PrineVio.NFC.Droid.Comm
                         var result = new LockData() { SiteNo = siteNo, EmployeeNo = employeeNo, SLId = slId };
                         // Registration events with codes 3 and then 1 are logged without any
                         // contact with a tag. The tag itself is not changed.
-                        result.GenerateEvent(null, AutoEventCode.Registration, 3);
-                        result.GenerateEvent(null, AutoEventCode.Registration, 1);
-                        result.State = State.NotInitialized;
+                        result.GenerateEvent(null, AutoEventCode.ContainerMaintenance, 3);
+                        result.GenerateEvent(null, AutoEventCode.ContainerMaintenance, 1);
+                        result.State = State.Unregistered;
                         return result;
                     }
                     catch (Exception ex)
@@ -752,12 +752,12 @@ namespace PrineVio.NFC.Droid.Comm
                         if (doWriting)
                         {
                             // perform unregister on chip
-                            var newLockDataState = GetCommonLockData(_commonLockData, new ContainerTypeLockData(), null, newOrUpdatedLockData, WorkingMode.Unregister);
+                            var newLockDataState = GetCommonLockData(_commonLockData, new ContainerTypeLockData(), null, newOrUpdatedLockData, WorkingMode.Production);
                             await WriteData(ndef, newLockDataState);
 
                             // write log of state change
-                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.Registration, 1);
-                            newOrUpdatedLockData.State = State.NotInitialized;
+                            newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.ContainerMaintenance, 1);
+                            newOrUpdatedLockData.State = State.Unregistered;
                         }
 
                         // remove session
@@ -806,7 +806,7 @@ namespace PrineVio.NFC.Droid.Comm
                         newOrUpdatedLockData.Update(lastLockDataState, _commonLockData);
                         // Identify writes a response frame to the tag even though the state does
                         // not change.
-                        var identificationResponse = GetCommonLockData(_commonLockData, _containerTypeLockDataItems, _locationLockData, newOrUpdatedLockData, WorkingMode.Identify);
+                        var identificationResponse = GetCommonLockData(_commonLockData, _containerTypeLockDataItems, _locationLockData, newOrUpdatedLockData, WorkingMode.Undefined);
                         await WriteData(ndef, identificationResponse);
 
                         VerifyNfcSession(newOrUpdatedLockData);
@@ -902,7 +902,7 @@ namespace PrineVio.NFC.Droid.Comm
                             return null;
 
                         //Write data to tag
-                        var newOrUpdatedLockData = await WriteShipment(lastLockDataState, ndef, shipment, ShipmentState.Submitted);
+                        var newOrUpdatedLockData = await WriteShipment(lastLockDataState, ndef, shipment, ShipmentState.Prepare);
                         VerifyNfcSession(newOrUpdatedLockData);
 
                         return newOrUpdatedLockData;
@@ -939,7 +939,7 @@ namespace PrineVio.NFC.Droid.Comm
                         if (lastLockDataState == null)
                             return null;
 
-                        var newOrUpdatedLockData = await WriteShipment(lastLockDataState, ndef, shipment, ShipmentState.ReadyForShipping);
+                        var newOrUpdatedLockData = await WriteShipment(lastLockDataState, ndef, shipment, ShipmentState.Ready);
                         VerifyNfcSession(newOrUpdatedLockData);
 
                         return newOrUpdatedLockData;
@@ -976,7 +976,7 @@ namespace PrineVio.NFC.Droid.Comm
                         if (lastLockDataState == null)
                             return null;
 
-                        var newOrUpdatedLockData = await WriteShipment(lastLockDataState, ndef, shipment, ShipmentState.Shipping);
+                        var newOrUpdatedLockData = await WriteShipment(lastLockDataState, ndef, shipment, ShipmentState.Return);
                         VerifyNfcSession(newOrUpdatedLockData);
 
                         return newOrUpdatedLockData;
@@ -1005,16 +1005,16 @@ namespace PrineVio.NFC.Droid.Comm
             // Register.
             switch (state)
             {
-                case State.ReadyForSubmit:
-                    return WorkingMode.Submit;
+                case State.PreSubmitted:
+                    return WorkingMode.Assigned;
                 case State.Submitted:
-                    return WorkingMode.SupplyPoint;
-                case State.Pickup:
-                    return WorkingMode.Pickup;
-                case State.Shipment:
-                    return WorkingMode.Shipment;
+                    return WorkingMode.Standard;
+                case State.PickedUp:
+                    return WorkingMode.Sealed;
+                case State.Emptied:
+                    return WorkingMode.Emptied;
                 default:
-                    return WorkingMode.Register;
+                    return WorkingMode.Neutral;
             }
         }
 
@@ -1102,7 +1102,7 @@ namespace PrineVio.NFC.Droid.Comm
 
                     // For a submit correction, only the Register working mode command (17/17 with
                     // destination Register) and the UTC command (2/0) are kept.
-                    if (!command.CommandCode.SequenceEqual(new byte[] { 17, 17 }) || command.DestinationAddress != (uint)WorkingMode.Register)
+                    if (!command.CommandCode.SequenceEqual(new byte[] { 17, 17 }) || command.DestinationAddress != (uint)WorkingMode.Neutral)
                     {
                         if (!command.CommandCode.SequenceEqual(new byte[] { 2, 0 }))
                         {
@@ -1139,7 +1139,7 @@ namespace PrineVio.NFC.Droid.Comm
             var equipmentContainer = JsonConvert.DeserializeObject<LocationLockData>(JsonConvert.SerializeObject(locationLockData));
 
             // container type commands
-            if (workingMode != WorkingMode.Identify && workingMode != WorkingMode.Pickup && equipmentTypeContainer?.Commands != null)
+            if (workingMode != WorkingMode.Undefined && workingMode != WorkingMode.Sealed && equipmentTypeContainer?.Commands != null)
             {
                 var h = new DTPHandler();
                 for (int i = equipmentTypeContainer.Commands.Count - 1; i >= 0; i--)
@@ -1156,7 +1156,7 @@ namespace PrineVio.NFC.Droid.Comm
             }
 
             // location commands
-            if (workingMode != WorkingMode.Identify && equipmentContainer?.Commands != null)
+            if (workingMode != WorkingMode.Undefined && equipmentContainer?.Commands != null)
             {
                 var h = new DTPHandler();
                 for (int i = equipmentContainer.Commands.Count - 1; i >= 0; i--)
@@ -1169,7 +1169,7 @@ namespace PrineVio.NFC.Droid.Comm
                     {
                         equipmentContainer.Commands[i] = CreateCommandSetMarker(command, lockData.EquipmentId);
                     }
-                    else if (workingMode == WorkingMode.Pickup &&
+                    else if (workingMode == WorkingMode.Sealed &&
                              !command.CommandCode.SequenceEqual(new byte[] { 17, 11 }) &&
                              !command.CommandCode.SequenceEqual(new byte[] { 17, 9 }) &&
                              !command.CommandCode.SequenceEqual(new byte[] { 17, 2 }) &&
@@ -1204,36 +1204,36 @@ namespace PrineVio.NFC.Droid.Comm
                         // remove working modes of other operations
                         boundaryContainer.Commands.RemoveAt(i);
                     }
-                    else if (workingMode != WorkingMode.Unregister && command.CommandCode.SequenceEqual(new byte[] { 17, 28 }))
+                    else if (workingMode != WorkingMode.Production && command.CommandCode.SequenceEqual(new byte[] { 17, 28 }))
                     {
                         boundaryContainer.Commands.RemoveAt(i);
                     }
-                    else if (workingMode == WorkingMode.Unregister &&
+                    else if (workingMode == WorkingMode.Production &&
                              !isMarker &&
                              !command.CommandCode.SequenceEqual(new byte[] { 17, 28 }) &&
                              !command.CommandCode.SequenceEqual(new byte[] { 2, 0 }))
                     {
                         boundaryContainer.Commands.RemoveAt(i);
                     }
-                    else if (isMarker && workingMode == WorkingMode.Unregister && command.DestinationAddress != uint.MaxValue)
+                    else if (isMarker && workingMode == WorkingMode.Production && command.DestinationAddress != uint.MaxValue)
                     {
                         boundaryContainer.Commands.RemoveAt(i);
                     }
-                    else if (isMarker && workingMode != WorkingMode.Unregister && command.DestinationAddress == uint.MaxValue)
+                    else if (isMarker && workingMode != WorkingMode.Production && command.DestinationAddress == uint.MaxValue)
                     {
                         boundaryContainer.Commands.RemoveAt(i);
                     }
-                    else if (workingMode == WorkingMode.Pickup &&
+                    else if (workingMode == WorkingMode.Sealed &&
                              !command.CommandCode.SequenceEqual(new byte[] { 17, 17 }) &&
                              !command.CommandCode.SequenceEqual(new byte[] { 2, 0 }))
                     {
                         boundaryContainer.Commands.RemoveAt(i);
                     }
-                    else if (workingMode == WorkingMode.Identify && !command.CommandCode.SequenceEqual(new byte[] { 2, 0 }))
+                    else if (workingMode == WorkingMode.Undefined && !command.CommandCode.SequenceEqual(new byte[] { 2, 0 }))
                     {
                         boundaryContainer.Commands.RemoveAt(i);
                     }
-                    else if (workingMode != WorkingMode.Shipment && command.CommandCode.SequenceEqual(new byte[] { 48, 1 }))
+                    else if (workingMode != WorkingMode.Emptied && command.CommandCode.SequenceEqual(new byte[] { 48, 1 }))
                     {
                         boundaryContainer.Commands.RemoveAt(i);
                     }
@@ -1243,7 +1243,7 @@ namespace PrineVio.NFC.Droid.Comm
             }
 
             // store the session of a pickup for later corrections
-            if (workingMode == WorkingMode.Pickup)
+            if (workingMode == WorkingMode.Sealed)
             {
                 AddOrUpdateNfcSession(lockData.SLId, lockData.HandshakeCommand);
             }
@@ -1268,7 +1268,7 @@ namespace PrineVio.NFC.Droid.Comm
             ContainerTypeLockData selectedContainer = null;
             // Identify needs no container type, so it passes null and skips the lookup, along with
             // the exceptions it can raise.
-            if (workingMode != WorkingMode.Identify)
+            if (workingMode != WorkingMode.Undefined)
             {
                 // FirstOrDefault on key/value pairs yields a default pair with a null Key when no
                 // lookup maps to the tag's EquipmentId. That case is reported as an unregistered
@@ -1389,7 +1389,7 @@ namespace PrineVio.NFC.Droid.Comm
                     dtpCommand.ProtocolFormat
                 };
 
-                if (dtpCommand.UseTypeOfFrame == UseTypeOfFrame.UseTypeOfFrame)
+                if (dtpCommand.UseTypeOfFrame == UseTypeOfFrame.On)
                 {
                     result = result.Concat(new byte[] { dtpCommand.TypeOfFrame }).ToList();
                 }
@@ -1398,12 +1398,12 @@ namespace PrineVio.NFC.Droid.Comm
                                     .Concat(BitConverter.GetBytes(dtpCommand.DataLength))
                                     .ToList();
 
-                if (dtpCommand.UseSourceDestinationAddress == UseSourceDestinationAddress.TwoMacAddresses)
+                if (dtpCommand.UseSourceDestinationAddress == UseSourceDestinationAddress.On)
                 {
                     result = result.Concat(BitConverter.GetBytes(dtpCommand.SourceAddress)).Concat(BitConverter.GetBytes(dtpCommand.DestinationAddress)).ToList();
                 }
 
-                if (dtpCommand.UseSequenceNumber == UseSequenceNumber.UseSequenceNumber)
+                if (dtpCommand.UseSequenceNumber == UseSequenceNumber.On)
                 {
                     result = result.Concat(BitConverter.GetBytes(dtpCommand.SequenceNumber)).ToList();
                 }
@@ -1443,10 +1443,10 @@ namespace PrineVio.NFC.Droid.Comm
             // Whatever command came in, the result is always a 17/28 frame with no addresses,
             // sequence number or type of frame.
             writeCommand.CommandCode = new byte[] { 17, 28 };
-            writeCommand.CommandDirection = CommandDirection.Input;
-            writeCommand.UseSequenceNumber = UseSequenceNumber.NoSequenceNumber;
-            writeCommand.UseSourceDestinationAddress = UseSourceDestinationAddress.NoMacAddress;
-            writeCommand.UseTypeOfFrame = UseTypeOfFrame.NoTypeOfFrame;
+            writeCommand.CommandDirection = CommandDirection.Request;
+            writeCommand.UseSequenceNumber = UseSequenceNumber.Off;
+            writeCommand.UseSourceDestinationAddress = UseSourceDestinationAddress.Off;
+            writeCommand.UseTypeOfFrame = UseTypeOfFrame.Off;
             writeCommand.Data = result;
             command = writeCommand;
 
@@ -1471,10 +1471,10 @@ namespace PrineVio.NFC.Droid.Comm
 
             var writeCommand = new DTPCommand();
             writeCommand.CommandCode = new byte[] { 17, 9 };
-            writeCommand.CommandDirection = CommandDirection.Input;
-            writeCommand.UseSequenceNumber = UseSequenceNumber.NoSequenceNumber;
-            writeCommand.UseSourceDestinationAddress = UseSourceDestinationAddress.NoMacAddress;
-            writeCommand.UseTypeOfFrame = UseTypeOfFrame.NoTypeOfFrame;
+            writeCommand.CommandDirection = CommandDirection.Request;
+            writeCommand.UseSequenceNumber = UseSequenceNumber.Off;
+            writeCommand.UseSourceDestinationAddress = UseSourceDestinationAddress.Off;
+            writeCommand.UseTypeOfFrame = UseTypeOfFrame.Off;
             writeCommand.Data = result;
             command = writeCommand;
 
@@ -1499,10 +1499,10 @@ namespace PrineVio.NFC.Droid.Comm
 
             var utc = new DTPCommand();
             utc.CommandCode = new byte[] { 17, 16 };
-            utc.CommandDirection = CommandDirection.Input;
-            utc.UseSequenceNumber = UseSequenceNumber.NoSequenceNumber;
-            utc.UseSourceDestinationAddress = UseSourceDestinationAddress.NoMacAddress;
-            utc.UseTypeOfFrame = UseTypeOfFrame.NoTypeOfFrame;
+            utc.CommandDirection = CommandDirection.Request;
+            utc.UseSequenceNumber = UseSequenceNumber.Off;
+            utc.UseSourceDestinationAddress = UseSourceDestinationAddress.Off;
+            utc.UseTypeOfFrame = UseTypeOfFrame.Off;
 
             utc.Data = utcDtpData.ToArray();
             return utc.GetNFCByteArray();
@@ -1615,14 +1615,14 @@ namespace PrineVio.NFC.Droid.Comm
             // to the tag.
             switch (shipmentState)
             {
-                case ShipmentState.Submitted:
-                    data = new ShipmentPayloadBuilder2().Build(shipment, result.SLId);
+                case ShipmentState.Prepare:
+                    data = new ShipmentPayloadBuilder2().CreateTeleControlCommand(shipment, result.SLId);
                     break;
-                case ShipmentState.ReadyForShipping:
-                    data = new ShipmentPayloadBuilder().Build(shipment, result.SLId);
+                case ShipmentState.Ready:
+                    data = new ShipmentPayloadBuilder().CreateTeleControlCommand(shipment, result.SLId);
                     break;
-                case ShipmentState.Shipping:
-                    data = new ReturnShipmentPayloadBuilder().Build(shipment, result.SLId);
+                case ShipmentState.Return:
+                    data = new ProtocolFile().CreateTeleControlCommand(shipment, result.SLId);
                     break;
                 default:
                     return null;
@@ -1665,13 +1665,13 @@ namespace PrineVio.NFC.Droid.Comm
                     // A status not listed here is treated the same as Ok.
                     switch (regInfo.Status)
                     {
-                        case LicenseStatus.Ok:
+                        case LicenseStatus.Active:
                             break;
                         case LicenseStatus.Unlicensed:
                             throw new UnlicensedException();
                         case LicenseStatus.Expired:
                             throw new RegistrationExpiredException();
-                        case LicenseStatus.Overdraft:
+                        case LicenseStatus.HandheldsRegistrationLimitExceeded:
                             throw new RegistrationLimitExceededException();
                     }
                 }
@@ -1742,7 +1742,7 @@ namespace PrineVio.NFC.Droid.Comm
         {
             // A stored Pickup session is mapped to SupplyPoint. With no session stored,
             // SupplyPoint is returned as well.
-            var result = WorkingMode.SupplyPoint;
+            var result = WorkingMode.Standard;
             lock (_lockNfcSessionContainerObject)
             {
                 if (_nfcSessionContainer.ContainsKey(slId))
@@ -1750,10 +1750,10 @@ namespace PrineVio.NFC.Droid.Comm
                     result = _nfcSessionContainer[slId].WorkingMode;
                     switch (result)
                     {
-                        case WorkingMode.Pickup:
+                        case WorkingMode.Sealed:
 
                             // Supply point
-                            result = WorkingMode.SupplyPoint;
+                            result = WorkingMode.Standard;
                             break;
                         default:
                             break;
@@ -1804,10 +1804,10 @@ namespace PrineVio.NFC.Droid.Comm
 
                     var writeCommandGeneralConfig = new DTPCommand();
                     writeCommandGeneralConfig.CommandCode = new byte[] { 17, 2 };
-                    writeCommandGeneralConfig.CommandDirection = CommandDirection.Input;
-                    writeCommandGeneralConfig.UseSequenceNumber = UseSequenceNumber.NoSequenceNumber;
-                    writeCommandGeneralConfig.UseSourceDestinationAddress = UseSourceDestinationAddress.NoMacAddress;
-                    writeCommandGeneralConfig.UseTypeOfFrame = UseTypeOfFrame.NoTypeOfFrame;
+                    writeCommandGeneralConfig.CommandDirection = CommandDirection.Request;
+                    writeCommandGeneralConfig.UseSequenceNumber = UseSequenceNumber.Off;
+                    writeCommandGeneralConfig.UseSourceDestinationAddress = UseSourceDestinationAddress.Off;
+                    writeCommandGeneralConfig.UseTypeOfFrame = UseTypeOfFrame.Off;
                     writeCommandGeneralConfig.Data = data;
                     responses.Add(writeCommandGeneralConfig.GetNFCByteArray());
 
@@ -1822,10 +1822,10 @@ namespace PrineVio.NFC.Droid.Comm
 
                     var writeCommandPickupConfig = new DTPCommand();
                     writeCommandPickupConfig.CommandCode = new byte[] { 17, 28 };
-                    writeCommandPickupConfig.CommandDirection = CommandDirection.Input;
-                    writeCommandPickupConfig.UseSequenceNumber = UseSequenceNumber.NoSequenceNumber;
-                    writeCommandPickupConfig.UseSourceDestinationAddress = UseSourceDestinationAddress.NoMacAddress;
-                    writeCommandPickupConfig.UseTypeOfFrame = UseTypeOfFrame.NoTypeOfFrame;
+                    writeCommandPickupConfig.CommandDirection = CommandDirection.Request;
+                    writeCommandPickupConfig.UseSequenceNumber = UseSequenceNumber.Off;
+                    writeCommandPickupConfig.UseSourceDestinationAddress = UseSourceDestinationAddress.Off;
+                    writeCommandPickupConfig.UseTypeOfFrame = UseTypeOfFrame.Off;
                     writeCommandPickupConfig.Data = data;
                     responses.Add(writeCommandPickupConfig.GetNFCByteArray());
 
@@ -1834,10 +1834,10 @@ namespace PrineVio.NFC.Droid.Comm
 
                     var writeCommandValue = new DTPCommand();
                     writeCommandValue.CommandCode = new byte[] { 17, 11 };
-                    writeCommandValue.CommandDirection = CommandDirection.Input;
-                    writeCommandValue.UseSequenceNumber = UseSequenceNumber.NoSequenceNumber;
-                    writeCommandValue.UseSourceDestinationAddress = UseSourceDestinationAddress.NoMacAddress;
-                    writeCommandValue.UseTypeOfFrame = UseTypeOfFrame.NoTypeOfFrame;
+                    writeCommandValue.CommandDirection = CommandDirection.Request;
+                    writeCommandValue.UseSequenceNumber = UseSequenceNumber.Off;
+                    writeCommandValue.UseSourceDestinationAddress = UseSourceDestinationAddress.Off;
+                    writeCommandValue.UseTypeOfFrame = UseTypeOfFrame.Off;
                     writeCommandValue.Data = data;
                     responses.Add(writeCommandValue.GetNFCByteArray());
 

@@ -298,11 +298,11 @@ namespace PrineVio.NFC.Droid.Comm
 				{
 					case LicenseStatus.Active:
 						break;
-					case LicenseStatus.Invalid:
+					case LicenseStatus.Unlicensed:
 						throw new UnlicensedException();
 					case LicenseStatus.Expired:
 						throw new RegistrationExpiredException();
-					case LicenseStatus.LimitExceeded:
+					case LicenseStatus.HandheldsRegistrationLimitExceeded:
 						throw new RegistrationLimitExceededException();
 					default:
 						break;

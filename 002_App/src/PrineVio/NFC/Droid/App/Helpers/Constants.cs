@@ -12,5 +12,16 @@ namespace PrineVio.NFC.Droid.App.Helpers
 
         public const string API_TOKEN_FILE_NAME = "NFC_Module_Retail_Api_Token.txt";
 
+        /// <summary>
+        /// Where LogService uploads the zipped log files.
+        /// </summary>
+        public const string LogServerUrl = "https://logs.example.invalid/upload";
+
+        /// <summary>
+        /// Intent keys under which LogService gets the logger's folder and file prefix.
+        /// </summary>
+        public const string IntentLogLocation = "LogLocation";
+        public const string IntentFilePrefix = "LogFilePrefix";
+
     }
 }

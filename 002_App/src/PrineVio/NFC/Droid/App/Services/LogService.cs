@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using PrineVio.NFC.Droid.App.Helpers;
-using PrineVio.NFC.Droid.Utilities.Extensions;
 using ICSharpCode.SharpZipLib.Zip;
 using MonoAndroid = Android;
 using System;

@@ -123,16 +123,16 @@ namespace PrineVio.NFC.Droid.App.Adapters.ListView
             bool isStateSelected = false;
             switch (command)
             {
-                case Command.ExecutePrepareFeature:
+                case Command.PrepareShipment:
                     isStateSelected = containers[position].SecurityLock.Prepared ? true : false;
                     break;
-                case Command.ExecuteReadyFeature:
+                case Command.ReadyForShipping:
                     isStateSelected = containers[position].SecurityLock.Ready ? true : false;
                     break;
-                case Command.ExecuteReturnFeature:
+                case Command.ReturnShipment:
                     isStateSelected = containers[position].SecurityLock.Returned ? true : false;
                     break;
-                case Command.ExecuteReturnAndValidateFeature:
+                case Command.ContainerReturned:
                     isStateSelected = containers[position].SecurityLock.Returned ? true : false;
                     break;
                 // An unknown command leaves the flag false, so the lamp shows off.
