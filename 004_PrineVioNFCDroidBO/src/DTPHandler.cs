@@ -69,7 +69,7 @@ namespace PrineVio.NFC.Droid.BO
         public IList<DTPCommand> FindDTPCommands(byte[] data)
         {
             List<DTPCommand> commands = new List<DTPCommand>();
-            if (data == null || data.Length <= DTPCommand.MinimumCommandLength ||
+            if (data == null || data.Length < DTPCommand.MinimumCommandLength ||
                     ((data[0] != 0x1B && data[1] != 0x02) || (data[data.Length-2] != 0x1B && data[data.Length-1] != 0x03))) {
                 throw new InvalidLengthException();
             }
@@ -83,9 +83,12 @@ namespace PrineVio.NFC.Droid.BO
                 }
                 byte noToAdd = 0;
                 if ((protocolFormat & 0x40) == 0x40) {
-                    // Bit 0x40 means eight bytes of source and destination addresses. The
-                    // sequence-number bit 0x02 is not counted in this size.
+                    // Bit 0x40 means eight bytes of source and destination addresses.
                     noToAdd = 8;
+                }
+                if ((protocolFormat & 0x02) == 0x02) {
+                    // Bit 0x02 means a two-byte sequence number after the addresses.
+                    noToAdd += 2;
                 }
                 UInt16 dataLength = BitConverter.ToUInt16(data.Skip(byteOfFirstDataLength).Take(2).ToArray(), 0);
                 if(protocolFormat.IsBitSet(4) || protocolFormat.IsBitSet(5)) {
@@ -94,8 +97,8 @@ namespace PrineVio.NFC.Droid.BO
                     dataLength = (ushort)(((dataLength - 1) | 0xf) + 1);
                 }
 
-                // Frame size is the header through the length field, plus addresses, plus data,
-                // plus 4 for the CRC and the end marker.
+                // Frame size is the header through the length field, plus addresses and sequence
+                // number, plus data, plus 4 for the CRC and the end marker.
                 var command = data.Take(byteOfFirstDataLength + 2 + noToAdd + dataLength + 4).ToArray();
                 commands.Add(CreateDTPCommand(command));
                 data = data.Skip(command.Length).ToArray();

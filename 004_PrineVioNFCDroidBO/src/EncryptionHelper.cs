@@ -232,7 +232,7 @@ namespace PrineVio.NFC.Droid.BO
         internal static byte[] EncryptArrCBC(this byte[] binary, byte[] key, byte[] iv)
         {
             MemoryStream ms = new MemoryStream();
-            if (_passwordBytes1 == null) _passwordBytes1 = HexToBytes(_passwordString1);
+            if (_passwordBytes1 == null) _passwordBytes1 = ConvertToBytes(_passwordString1);
             byte[] eff = key == null ? _passwordBytes1 : Xor(key, _passwordBytes1);
             RijndaelManaged algo = new RijndaelManaged();
             algo.Key = eff;
@@ -248,7 +248,7 @@ namespace PrineVio.NFC.Droid.BO
         internal static byte[] EncryptArrCBC(this byte[] binary, byte[] key, byte[] keyMask, byte[] iv)
         {
             MemoryStream ms = new MemoryStream();
-            if (_passwordBytes1 == null) _passwordBytes1 = HexToBytes(_passwordString1);
+            if (_passwordBytes1 == null) _passwordBytes1 = ConvertToBytes(_passwordString1);
             byte[] baseKey = key == null ? _passwordBytes1 : key;
             byte[] eff = keyMask == null ? baseKey : Xor(keyMask, baseKey);
             RijndaelManaged algo = new RijndaelManaged();
@@ -265,7 +265,7 @@ namespace PrineVio.NFC.Droid.BO
         internal static byte[] DecryptArrCBC(this byte[] binary, byte[] key, byte[] iv)
         {
             MemoryStream ms = new MemoryStream();
-            if (_passwordBytes1 == null) _passwordBytes1 = HexToBytes(_passwordString1);
+            if (_passwordBytes1 == null) _passwordBytes1 = ConvertToBytes(_passwordString1);
             byte[] eff = key == null ? _passwordBytes1 : Xor(key, _passwordBytes1);
             RijndaelManaged algo = new RijndaelManaged();
             algo.Key = eff;
@@ -294,7 +294,7 @@ namespace PrineVio.NFC.Droid.BO
         internal static byte[] DecryptArrCBC(this byte[] binary, byte[] key, byte[] keyMask, byte[] iv)
         {
             MemoryStream ms = new MemoryStream();
-            if (_passwordBytes1 == null) _passwordBytes1 = HexToBytes(_passwordString1);
+            if (_passwordBytes1 == null) _passwordBytes1 = ConvertToBytes(_passwordString1);
             byte[] baseKey = key == null ? _passwordBytes1 : key;
             byte[] eff = keyMask == null ? baseKey : Xor(keyMask, baseKey);
             RijndaelManaged algo = new RijndaelManaged();

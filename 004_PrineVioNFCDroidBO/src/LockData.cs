@@ -181,8 +181,8 @@ namespace PrineVio.NFC.Droid.BO
 
     public void CheckSubmitCorrectable()
     {
-      // Any state from Submitted on is refused, which relies on the State enum order.
-      if (this.State >= State.Submitted)
+      // Only PreSubmitted or Submitted containers can be corrected.
+      if (this.State != State.PreSubmitted && this.State != State.Submitted)
       {
         throw new ContainerSubmissionNotCorrectableException(this.SLId.ToString(), $"Der Behälter befindet sich nicht im Status 'Aufgegeben' oder 'Vorübergehend aufgegeben'! Nur Behälter, welche vorübergehend aufgegeben oder im Status 'Aufgegeben' sind, können korrigiert werden!");
       }
@@ -357,7 +357,7 @@ namespace PrineVio.NFC.Droid.BO
       // Fields set above remain changed when the exception is thrown.
       if (commonLockData.SystemId != this.HandshakeCommand.SystemId)
       {
-        throw new InvalidSystemIdException(commonLockData.SystemId.ToString(), this.HandshakeCommand.SystemId.ToString(), "Der Behälter hat eine ungültige Systemkennung! Für diese Applikation sind nur Behälter mit der freigegebenen Systemkennung erlaubt!");
+        throw new InvalidSystemIdException(this.HandshakeCommand.SystemId.ToString(), commonLockData.SystemId.ToString(), "Der Behälter hat eine ungültige Systemkennung! Für diese Applikation sind nur Behälter mit der freigegebenen Systemkennung erlaubt!");
       }
 
       // second dtp command to get device info
