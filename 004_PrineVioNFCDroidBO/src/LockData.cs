@@ -203,12 +203,13 @@ namespace PrineVio.NFC.Droid.BO
     }
 
     /// <summary>
-    /// Both outputs stay zero when no data is given; the first DTP command must be the handshake.
+    /// The tag's system id and supply point (customer) lookup id. Both outputs stay zero when no
+    /// data is given; the first DTP command must be the handshake.
     /// </summary>
-    public static void GetParameters(byte[] fromNfcData, out uint customerNumber, out uint containerTypeRecId)
+    public static void GetParameters(byte[] fromNfcData, out uint systemId, out uint supplyPointLookupId)
     {
-      customerNumber = 0;
-      containerTypeRecId = 0;
+      systemId = 0;
+      supplyPointLookupId = 0;
       if (fromNfcData == null)
       {
         return;
@@ -219,8 +220,8 @@ namespace PrineVio.NFC.Droid.BO
 
       var handshakeCommand = new HandshakeStartSessionCommand(hsCmds[0]);
 
-      customerNumber = handshakeCommand.CustomerLookupId;
-      containerTypeRecId = handshakeCommand.ContainerTypeLookupId;
+      systemId = handshakeCommand.SystemId;
+      supplyPointLookupId = handshakeCommand.CustomerLookupId;
     }
 
     /// <summary>

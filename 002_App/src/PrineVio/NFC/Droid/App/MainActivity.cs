@@ -790,7 +790,7 @@ namespace PrineVio.NFC.Droid.App
                         lockData = await Communication.Instance.IdentifyAsync(ndef, lockDataBytes);
                         break;
                     case Command.SetState:
-                        lockData = await Communication.Instance.SetStateAsync(lockDataBytes, lockState);
+                        lockData = await Communication.Instance.SetStateAsync(ndef, lockDataBytes, lockState);
                         break;
                 }
 

@@ -829,11 +829,12 @@ namespace PrineVio.NFC.Droid.Comm
         /// <summary>
         /// Sets the state if a container.
         /// </summary>
+        /// <param name="ndef">Nfc connection.</param>
         /// <param name="generalLockData">General lock data.</param>
         /// <param name="state">New state of the container.</param>
         /// <returns>Information about the state setting as LockData object.</returns>
         [Obsolete]
-        public async Task<LockData> SetStateAsync(byte[] generalLockData, State state)
+        public async Task<LockData> SetStateAsync(Ndef ndef, byte[] generalLockData, State state)
         {
             try
             {
@@ -847,7 +848,7 @@ namespace PrineVio.NFC.Droid.Comm
                         _commonLockData = TryGetCommonLockData<CommonLockData>(generalLockData);
 
                         // read last state
-                        var lastLockDataState = await Nfc.ReadPayloadAsync(-1);
+                        var lastLockDataState = GetLockDataState(ndef);
                         if (lastLockDataState == null) return null;
 
                         var newOrUpdatedLockData = new LockData();
@@ -860,7 +861,7 @@ namespace PrineVio.NFC.Droid.Comm
 
                         // write the working mode of the new state
                         var stateMachineData = GetCommonLockData(_commonLockData, new ContainerTypeLockData(), null, newOrUpdatedLockData, TransferState(state));
-                        await Nfc.WriteTagAsync(stateMachineData, -1);
+                        await WriteData(ndef, stateMachineData);
 
                         // remove session
                         RemoveValuesFromNfcSessionContainer(newOrUpdatedLockData.SLId);
