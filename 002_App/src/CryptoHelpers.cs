@@ -85,7 +85,7 @@ internal static class CryptoHelpers
         var key = textKeyBytes;
         var rm = new RijndaelManaged();
         rm.Key = key;
-        rm.IV = key.Reverse().ToArray();
+        rm.IV = key.Reverse().Take(16).ToArray();
         rm.Padding = PaddingMode.Zeros;
         var cs = new CryptoStream(ms, rm.CreateEncryptor(), CryptoStreamMode.Write);
         cs.Write(text.ToCharBytes(), 0, text.Length);
@@ -101,7 +101,7 @@ internal static class CryptoHelpers
         var key = textKeyBytes;
         var rm = new RijndaelManaged();
         rm.Key = key;
-        rm.IV = key.Reverse().ToArray();
+        rm.IV = key.Reverse().Take(16).ToArray();
         rm.Padding = PaddingMode.Zeros;
         var cs = new CryptoStream(ms, rm.CreateDecryptor(), CryptoStreamMode.Write);
         cs.Write(array.HexToBytes(), 0, array.Length / 2);
@@ -114,7 +114,7 @@ internal static class CryptoHelpers
             ms = new MemoryStream();
             rm = new RijndaelManaged();
             rm.Key = key;
-            rm.IV = key.Reverse().ToArray();
+            rm.IV = key.Reverse().Take(16).ToArray();
             rm.Padding = PaddingMode.PKCS7;
             cs = new CryptoStream(ms, rm.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(array.HexToBytes(), 0, array.Length / 2);

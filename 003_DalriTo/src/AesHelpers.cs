@@ -33,7 +33,7 @@ internal static class AesHelpers
    byte[] key = stringKey;
    RijndaelManaged rij = new RijndaelManaged();
    rij.Key = key;
-   rij.IV = key.Reverse().ToArray();
+   rij.IV = key.Reverse().Take(16).ToArray();
    rij.Padding = PaddingMode.Zeros;
    CryptoStream crypto = new CryptoStream(stream, rij.CreateEncryptor(), CryptoStreamMode.Write);
    crypto.Write(stringUnicode.ToByteArray(), 0, stringUnicode.Length);
@@ -52,7 +52,7 @@ internal static class AesHelpers
    byte[] key = stringKey;
    RijndaelManaged rij = new RijndaelManaged();
    rij.Key = key;
-   rij.IV = key.Reverse().ToArray();
+   rij.IV = key.Reverse().Take(16).ToArray();
    rij.Padding = PaddingMode.Zeros;
    CryptoStream crypto = new CryptoStream(stream, rij.CreateDecryptor(), CryptoStreamMode.Write);
    crypto.Write (input.HexToBytes(), 0, input.Length / 2);
@@ -65,7 +65,7 @@ internal static class AesHelpers
     stream = new MemoryStream();
     rij = new RijndaelManaged();
     rij.Key = key;
-    rij.IV = key.Reverse().ToArray();
+    rij.IV = key.Reverse().Take(16).ToArray();
     rij.Padding = PaddingMode.None;
     crypto = new CryptoStream(stream, rij.CreateDecryptor(), CryptoStreamMode.Write);
     crypto.Write (input.HexToBytes(), 0, input.Length / 2);

@@ -264,9 +264,12 @@ namespace PrineVio.NFC.Droid.App
                         partnerKey = string.Empty;
                     }
 
+                    baseUrl = Intent.GetStringExtra(StringResolver.Decode(-1132514614));
+                    ApplicationLogger.LogInfo($"{nameof(baseUrl)}: {baseUrl}");
+
                     if (shipment != null)
                     {
-                        shipmentProvider = new ShipmentProvider(partnerKey);
+                        shipmentProvider = new ShipmentProvider(partnerKey, baseUrl);
                     }
 
                     userKey = Intent.GetStringExtra(StringResolver.Decode(-1132513740));
@@ -385,9 +388,6 @@ namespace PrineVio.NFC.Droid.App
                     SetBackgroundAndColor();
 
                     ApplicationLogger.LogInfo("After setting background");
-
-                    baseUrl = Intent.GetStringExtra(StringResolver.Decode(-1132514614));
-                    ApplicationLogger.LogInfo($"{nameof(baseUrl)}: {baseUrl}");
 
                     adminCode = Intent.GetIntExtra(StringResolver.Decode(-1132514663), 0);
                     ApplicationLogger.LogInfo($"{nameof(adminCode)}: {(adminCode == 0 ? "none" : "****")}");

@@ -18,9 +18,9 @@ namespace PrineVio.NFC.Droid.App.Helpers
         /// <returns>string: Path</returns>
         internal static string GetApiTokenFilePath()
         {
-            // Returns the data folder path, not the token file path; the token file name is not
-            // appended here, and nothing here creates the folder.
-            return Path.Combine(PrineVio.NFC.Droid.Utilities.FileSystem.GetAppFilesPath(AppInfo.PackageName), Constants.FILES_DIRECTORY_NAME);
+            // The token file lives in the data folder, which is created when missing.
+            var folder = CreateDirectory(Path.Combine(PrineVio.NFC.Droid.Utilities.FileSystem.GetAppFilesPath(AppInfo.PackageName), Constants.FILES_DIRECTORY_NAME));
+            return Path.Combine(folder.FullName, Constants.API_TOKEN_FILE_NAME);
         }
     }
 }

@@ -18,9 +18,9 @@ namespace PrineVio.NFC.Droid.App.Providers
     public class ShipmentProvider
     {
 
-        public ShipmentProvider(string appMode)
+        public ShipmentProvider(string appMode, string baseUrl)
         {
-            dalriToRestApiAdapter = new DalriToRestApiAdapter(new RestApiHelper(appMode), FileSystemHelper.GetApiTokenFilePath());
+            dalriToRestApiAdapter = new DalriToRestApiAdapter(new RestApiHelper(appMode, baseUrl), FileSystemHelper.GetApiTokenFilePath());
         }
 
         private DalriToRestApiAdapter dalriToRestApiAdapter;
@@ -99,7 +99,7 @@ namespace PrineVio.NFC.Droid.App.Providers
                 // Throws if Containers is null or any container has no SecurityLock; the exception
                 // is logged and rethrown.
                 shipment.Containers.ToList().ForEach(x => {
-                    x.SecurityLock.LockData = null;
+                    x.SecurityLock.LockData = new List<byte[]>();
                     x.SecurityLock.LockVerification = null;
                 });
             }

@@ -14,9 +14,10 @@ namespace PrineVio.NFC.Droid.RestApi.Clients.DalriTo
  {
   private string BaseUri = "https://api.example{0}/";
 
-  public RestApiHelper(string appMode)
+  /// <param name="baseUrl">Base address of the service; the default host when not given.</param>
+  public RestApiHelper(string appMode, string baseUrl = null)
    {
-   BaseUri = string.Format(BaseUri
+   BaseUri = string.Format(string.IsNullOrEmpty(baseUrl) ? BaseUri : baseUrl.TrimEnd('/') + "{0}/"
     , string.IsNullOrEmpty(appMode)
     ? string.Empty
     : "/" + appMode);
