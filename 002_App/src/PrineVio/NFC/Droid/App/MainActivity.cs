@@ -153,6 +153,8 @@ namespace PrineVio.NFC.Droid.App
                 SetupLogger();
                 ApplicationLogger.LogInfo("logger has been set up successfully");
 
+                StartService(new Intent(this, typeof(Services.LogService)).PutExtra(Constants.IntentLogLocation, ApplicationLogger.LogFolder).PutExtra(Constants.IntentFilePrefix, ApplicationLogger.LogPrefix));
+
                 vibrator = (Vibrator)GetSystemService(Context.VibratorService);
             
                 SetContentView(Resource.Layout.activity_main);

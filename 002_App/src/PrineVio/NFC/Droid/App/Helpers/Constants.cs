@@ -13,9 +13,11 @@ namespace PrineVio.NFC.Droid.App.Helpers
         public const string API_TOKEN_FILE_NAME = "NFC_Module_Retail_Api_Token.txt";
 
         /// <summary>
-        /// Where LogService uploads the zipped log files.
+        /// Where LogService uploads the zipped log files: the PRINEVIO_LOG_SERVER_URL variable of
+        /// the app's environment (on Android set from the project's environment file), else a
+        /// placeholder.
         /// </summary>
-        public const string LogServerUrl = "https://logs.example.invalid/upload";
+        public static readonly string LogServerUrl = System.Environment.GetEnvironmentVariable("PRINEVIO_LOG_SERVER_URL") ?? "https://logs.example.invalid/upload";
 
         /// <summary>
         /// Intent keys under which LogService gets the logger's folder and file prefix.
