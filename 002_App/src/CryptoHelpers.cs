@@ -122,7 +122,7 @@ internal static class CryptoHelpers
         }
 
         var output = ms.ToArray();
-        return Encoding.ASCII.GetString(output);
+        return Encoding.Latin1.GetString(output);
     }
 
     internal static byte[] EncryptBytes(this byte[] array, byte[] iv, bool masked)

@@ -17,18 +17,18 @@ namespace PrineVio.NFC.Droid.BO.Retail
 		public Sensor Sensor { get; set; }
 
 		/// <summary>
-		/// The SLId of the container's lock, which its Id holds.
+		/// The SLId of the container's lock, which its Id holds; 0 for a container without a lock.
 		/// </summary>
 		[JsonIgnore]
-		public uint SLId => uint.Parse(this.SecurityLock.Id);
+		public uint SLId => uint.TryParse(this.SecurityLock?.Id, out uint slId) ? slId : 0;
 
 		[JsonIgnore]
-		public bool IsPrepared => this.SecurityLock.Prepared;
+		public bool IsPrepared => this.SecurityLock?.Prepared == true;
 
 		[JsonIgnore]
-		public bool IsReady => this.SecurityLock.Ready;
+		public bool IsReady => this.SecurityLock?.Ready == true;
 
 		[JsonIgnore]
-		public bool IsReturned => this.SecurityLock.Returned;
+		public bool IsReturned => this.SecurityLock?.Returned == true;
 	}
 }
