@@ -39,6 +39,8 @@ namespace PrineVio.NFC.Tests
         [ModuleInitializer]
         internal static void Start()
         {
+            // the app is installed: its package (manifest, resources) is there before any launch
+            RuntimeHelpers.RunClassConstructor(typeof(MainActivity).TypeHandle);
             Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", Storage);
             Environment.SetEnvironmentVariable("PRINEVIO_LOG_SERVER_URL", $"http://127.0.0.1:{LogServerPort}/logs");
             var licence = new ActiveLicence();

@@ -73,6 +73,7 @@ namespace PrineVio.NFC.Tests
             Assert.All(Rows(activity), row => Assert.EndsWith("redLedOn", row));
             Assert.Contains(UserDialogs.Toasts, toast => toast.Message == "Behälter Rollbox 2002 wurde erfolgreich übertragen.");
             Assert.Equal(2, service.Posts.Count);
+            Assert.True(File.Exists(Path.Combine(Storage, "Android/data/eu.prinevio.nfc/PrineVio_Data/NFC_Module_Retail_Api_Token.txt")));
             Assert.All(service.GetShipment("ship-prepare").Containers, c => Assert.Equal(3, c.SecurityLock.MasterCodes.Count));
             Assert.Equal(3, service.GetShipment("ship-prepare").Tenant.Partner.Customer.Destination.Pins.Count);
             var cached = new ShipmentProvider(string.Empty, null).GetShipmentFromDisk("ship-prepare");

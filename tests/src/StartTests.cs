@@ -1,7 +1,9 @@
+using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Widget;
 using PrineVio.NFC.Droid.App;
+using PrineVio.NFC.Droid.App.Services;
 using Xunit;
 using static PrineVio.NFC.Tests.Host;
 
@@ -13,8 +15,10 @@ namespace PrineVio.NFC.Tests
     public class StartTests
     {
         [Fact]
-        public void ALaunchShowsItsTitlePartnerColoursAndVersionLine()
+        public void ALaunchShowsItsTitlePartnerColoursAndVersionLineAndStartsTheLogUpload()
         {
+            var logService = new Intent(Application.Context, typeof(LogService));
+            Application.Context.StopService(logService);
             var activity = Launch(Intent("Identify").PutExtra(Key(Extra.LockData), Locks.CommonLockData()).PutExtra(Key(Extra.ToolbarTitle), "Behälter prüfen")
                 .PutExtra(Key(Extra.PartnerKey), "P1").PutExtra(Key(Extra.BackgroundColor), "1E5AA0").PutExtra(Key(Extra.ForegroundColor), "#FFFFFF").PutExtra(Key(Extra.AccentColor), "FFC107"));
 
@@ -25,6 +29,7 @@ namespace PrineVio.NFC.Tests
             Assert.Equal(Color.ParseColor("#1E5AA0"), toolbar.BackgroundColor);
             Assert.Equal(Key(-1132513238), activity.FindViewById<TextView>(Resource.Id.version).Text);
             Assert.False(activity.IsFinishing);
+            Assert.True(Application.Context.StopService(logService));
         }
 
         [Fact]

@@ -12,7 +12,8 @@ namespace Android
     {
         internal static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
 
-        static readonly Lazy<Assembly> assembly = new Lazy<Assembly>(FindAssembly);
+        // Looked for again until the app's assembly is loaded.
+        static readonly Lazy<Assembly> assembly = new Lazy<Assembly>(FindAssembly, System.Threading.LazyThreadSafetyMode.PublicationOnly);
         static readonly Lazy<XElement> manifest = new Lazy<XElement>(() => XDocument.Load(Open("AndroidManifest.xml")).Root);
 
         static Assembly Assembly => assembly.Value;
