@@ -18,33 +18,23 @@ internal interface IIterationState
 
 internal static partial class SequenceStates
 {
-    internal sealed partial class SequenceStateA
+    /// <summary>
+    /// The members that the iteration contracts ask of the sequence states; with no string table
+    /// nothing is iterated.
+    /// </summary>
+    internal abstract class SequenceState
     {
-        public IIterator<int> GetEnumerator() => this;
-        public int GetCurrent() => current;
-        public void Initialize() => state = -1;
+        public IIterator<int> GetEnumerator() => (IIterator<int>)this;
+        public int GetCurrent() => 0;
+        public void Initialize() { }
         public bool IsActive() => false;
-        public object GetState() => state;
-        public void Reset() => state = 0;
+        public object GetState() => null;
+        public void Reset() { }
     }
 
-    internal sealed partial class SequenceStateB
-    {
-        public IIterator<int> GetEnumerator() => this;
-        public int GetCurrent() => current;
-        public void Initialize() => state = -1;
-        public bool IsActive() => false;
-        public object GetState() => state;
-        public void Reset() => state = 0;
-    }
+    internal sealed partial class SequenceStateA : SequenceState { }
 
-    internal sealed partial class SequenceStateC
-    {
-        public IIterator<int> GetEnumerator() => this;
-        public int GetCurrent() => current;
-        public void Initialize() => state = -1;
-        public bool IsActive() => false;
-        public object GetState() => state;
-        public void Reset() => state = 0;
-    }
+    internal sealed partial class SequenceStateB : SequenceState { }
+
+    internal sealed partial class SequenceStateC : SequenceState { }
 }
