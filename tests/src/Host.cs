@@ -66,10 +66,15 @@ namespace PrineVio.NFC.Tests
         /// </summary>
         public static Tag Present(byte[] payload)
         {
-            var tag = new Tag(new NdefMessage(new NdefRecord(NdefRecord.TnfWellKnown, new byte[] { (byte)'T' }, null, payload)));
+            var tag = NewTag(payload);
             Assert.True(NfcAdapter.GetDefaultAdapter(null).DiscoverTag(tag).Wait(TimeSpan.FromSeconds(60)));
             return tag;
         }
+
+        /// <summary>
+        /// A tag whose one NDEF record holds the payload.
+        /// </summary>
+        public static Tag NewTag(byte[] payload) => new Tag(new NdefMessage(new NdefRecord(NdefRecord.TnfWellKnown, new byte[] { (byte)'T' }, null, payload)));
 
         public static byte[] Payload(this Tag tag) => tag.Message.GetRecords()[0].GetPayload();
 

@@ -55,7 +55,7 @@ namespace PrineVio.NFC.Tests
             var vibrations = vibrator.Vibrations.Count;
             var pickup = Communication.Instance.PickupAsync(null, Locks.CommonLockData(), new List<byte[]> { Locks.ContainerTypeLockData() }, provider, "employee 7", Guid.NewGuid(), false, true);
             Assert.True(SpinWait.SpinUntil(() => vibrator.Vibrations.Count > vibrations, 10000));
-            var tag = new Tag(new NdefMessage(new NdefRecord(NdefRecord.TnfWellKnown, new byte[] { (byte)'T' }, null, Locks.Tag(1012, WorkingMode.Standard))));
+            var tag = NewTag(Locks.Tag(1012, WorkingMode.Standard));
             Nfc.SetTag(tag);
             Nfc.ExtractPayload(new Intent().PutExtra(NfcAdapter.ExtraNdefMessages, new IParcelable[] { tag.Message }));
             var lockData = await pickup;
