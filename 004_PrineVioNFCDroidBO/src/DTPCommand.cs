@@ -150,8 +150,9 @@ namespace PrineVio.NFC.Droid.BO
 
 
         /// <summary>
-        /// Same layout as the plain build. When encryption is active and data exists, the payload
-        /// is encrypted after the CRC is taken, so the CRC covers the plaintext.
+        /// Same layout as the plain build. When the control byte marks the frame as encrypted and
+        /// data exists, the payload is encrypted after the CRC is taken, so the CRC covers the
+        /// plaintext. Data keeps the plaintext, so the frame can be built again.
         /// </summary>
         public virtual byte[] GetNFCByteArray(uint systemId, bool encryptionActive)
         {
@@ -202,14 +203,17 @@ namespace PrineVio.NFC.Droid.BO
             }
             byte[] crcData = outData.Concat(Data).ToArray();
             CRC = crcData.CRC16();
-            if(Data.Length != 0)
+            if(Data.Length != 0 && this.EncryptionType != EncryptionType.Off)
             {
                 // Derived from SourceAddress twice, two zero bytes, and the low three bytes of
                 // systemId twice: 4+4+2+3+3 = 16 bytes.
                 var cbcData = BitConverter.GetBytes(SourceAddress).Concat(BitConverter.GetBytes(SourceAddress)).Concat(new byte[2]).Concat(BitConverter.GetBytes(systemId).Take(3)).Concat(BitConverter.GetBytes(systemId).Take(3)).ToArray();
-                Data = EncryptionHelper.EncryptArrCBC(Data, null, cbcData);
                 // DataLength still holds the plaintext length. The encrypted block may be longer,
                 // and readers round the length up to 16.
+                outData.AddRange(EncryptionHelper.EncryptArrCBC(Data, null, cbcData));
+            }
+            else
+            {
                 outData.AddRange(Data);
             }
             outData.Add((byte)(CRC << 8 >> 8));

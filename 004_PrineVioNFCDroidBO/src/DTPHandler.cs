@@ -70,7 +70,7 @@ namespace PrineVio.NFC.Droid.BO
         {
             List<DTPCommand> commands = new List<DTPCommand>();
             if (data == null || data.Length < DTPCommand.MinimumCommandLength ||
-                    ((data[0] != 0x1B && data[1] != 0x02) || (data[data.Length-2] != 0x1B && data[data.Length-1] != 0x03))) {
+                    (data[0] != 0x1B || data[1] != 0x02 || data[data.Length-2] != 0x1B || data[data.Length-1] != 0x03)) {
                 throw new InvalidLengthException();
             }
             // Find command starts and ends

@@ -40,7 +40,7 @@ namespace PrineVio.NFC.Droid.BO
             {
                 for (int i = bytes.Length - 1; i >= 0; i--)
                 {
-                    result += bytes[i].ToString("");
+                    result += bytes[i].ToString("X2");
                     if (prettify) { result += Separator(); }
                 }
             }
@@ -48,7 +48,7 @@ namespace PrineVio.NFC.Droid.BO
             {
                 foreach (byte b in bytes)
                 {
-                    result += b.ToString("");
+                    result += b.ToString("X2");
                     if (prettify) { result += Separator(); }
                 }
             }
@@ -132,7 +132,8 @@ namespace PrineVio.NFC.Droid.BO
                 cs.Close();
             }
             byte[] decryptBytes = ms.ToArray();
-            return Encoding.ASCII.GetString(decryptBytes);
+            // One byte per char, as ConvertToBytes wrote it; the zero padding is dropped.
+            return Encoding.Latin1.GetString(decryptBytes).TrimEnd('\0');
         }
 
         #endregion
@@ -163,7 +164,6 @@ namespace PrineVio.NFC.Droid.BO
             RijndaelManaged algo = new RijndaelManaged();
             algo.Key = eff;
             algo.IV = encrypt ? Xor(key, eff) : key;
-            algo.Padding = PaddingMode.None;
             CryptoStream cs = new CryptoStream(ms, algo.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(binary, 0, binary.Length);
             try
@@ -176,6 +176,7 @@ namespace PrineVio.NFC.Droid.BO
                 algo = new RijndaelManaged();
                 algo.Key = eff;
                 algo.IV = encrypt ? Xor(key, eff) : key;
+                algo.Padding = PaddingMode.None;
                 cs = new CryptoStream(ms, algo.CreateDecryptor(), CryptoStreamMode.Write);
                 cs.Write(binary, 0, binary.Length);
                 cs.Close();
@@ -209,7 +210,6 @@ namespace PrineVio.NFC.Droid.BO
             RijndaelManaged algo = new RijndaelManaged();
             algo.Key = eff;
             algo.IV = encrypt ? Xor(key, eff) : key;
-            algo.Padding = PaddingMode.None;
             CryptoStream cs = new CryptoStream(ms, algo.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(binary, 0, binary.Length);
             try
@@ -222,6 +222,7 @@ namespace PrineVio.NFC.Droid.BO
                 algo = new RijndaelManaged();
                 algo.Key = eff;
                 algo.IV = encrypt ? Xor(key, eff) : key;
+                algo.Padding = PaddingMode.None;
                 cs = new CryptoStream(ms, algo.CreateDecryptor(), CryptoStreamMode.Write);
                 cs.Write(binary, 0, binary.Length);
                 cs.Close();
@@ -270,7 +271,6 @@ namespace PrineVio.NFC.Droid.BO
             RijndaelManaged algo = new RijndaelManaged();
             algo.Key = eff;
             algo.IV = iv;
-            algo.Padding = PaddingMode.None;
             CryptoStream cs = new CryptoStream(ms, algo.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(binary, 0, binary.Length);
             try
@@ -283,6 +283,7 @@ namespace PrineVio.NFC.Droid.BO
                 algo = new RijndaelManaged();
                 algo.Key = eff;
                 algo.IV = iv;
+                algo.Padding = PaddingMode.None;
                 cs = new CryptoStream(ms, algo.CreateDecryptor(), CryptoStreamMode.Write);
                 cs.Write(binary, 0, binary.Length);
                 cs.Close();
@@ -300,7 +301,6 @@ namespace PrineVio.NFC.Droid.BO
             RijndaelManaged algo = new RijndaelManaged();
             algo.Key = eff;
             algo.IV = iv;
-            algo.Padding = PaddingMode.None;
             CryptoStream cs = new CryptoStream(ms, algo.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(binary, 0, binary.Length);
             try
@@ -313,6 +313,7 @@ namespace PrineVio.NFC.Droid.BO
                 algo = new RijndaelManaged();
                 algo.Key = eff;
                 algo.IV = iv;
+                algo.Padding = PaddingMode.None;
                 cs = new CryptoStream(ms, algo.CreateDecryptor(), CryptoStreamMode.Write);
                 cs.Write(binary, 0, binary.Length);
                 cs.Close();

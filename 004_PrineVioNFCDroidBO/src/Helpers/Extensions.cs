@@ -58,7 +58,7 @@ namespace PrineVio.NFC.Droid.BO.Helpers
 		public static byte[] HttpResponseContentToByteArray(this string arg)
 		{
 			IList<byte> result = new List<byte>();
-			string[] stringResult = arg.Replace("HTTP/1.1 200 ", string.Empty).Replace("{\"Data\":[", string.Empty).Split(',');
+			string[] stringResult = arg.Replace("HTTP/1.1 200 ", string.Empty).Replace("{\"Data\":[", string.Empty).Replace("]}", string.Empty).Split(',');
 			foreach (var item in stringResult)
 			{
 				result.Add(Convert.ToByte(item));
