@@ -143,7 +143,7 @@ internal static class CryptoExtensions
         var aes = new RijndaelManaged
         {
             Key = k0,
-            IV = k0.Reverse().ToArray(),
+            IV = k0.Reverse().Take(16).ToArray(),
             Padding = PaddingMode.Zeros
         };
         var cs = new CryptoStream(mStream, aes.CreateEncryptor(), CryptoStreamMode.Write);
@@ -165,7 +165,7 @@ internal static class CryptoExtensions
         var aes = new RijndaelManaged
         {
             Key = k0,
-            IV = k0.Reverse().ToArray(),
+            IV = k0.Reverse().Take(16).ToArray(),
             Padding = PaddingMode.Zeros
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
@@ -180,7 +180,7 @@ internal static class CryptoExtensions
             aes = new RijndaelManaged
             {
                 Key = k0,
-                IV = k0.Reverse().ToArray(),
+                IV = k0.Reverse().Take(16).ToArray(),
                 Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
@@ -190,7 +190,8 @@ internal static class CryptoExtensions
 
         var decryptstring = mStream.ToArray();
 
-        return Encoding.ASCII.GetString(decryptstring);
+        // one byte per char, as ConvertToByteArray wrote it; the zero padding is dropped
+        return Encoding.Latin1.GetString(decryptstring).TrimEnd('\0');
     }
 
     internal static byte[] EncryptWithSelectedKey(this byte[] input, byte[] useKey, bool addedKey)
@@ -246,8 +247,7 @@ internal static class CryptoExtensions
         var aes = new RijndaelManaged
         {
             Key = baseKey,
-            IV = addedKey ? useKey.XorBytes(baseKey) : useKey,
-            Padding = PaddingMode.None
+            IV = addedKey ? useKey.XorBytes(baseKey) : useKey
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
         cs.Write(inputBytes, 0, inputBytes.Length);
@@ -261,7 +261,8 @@ internal static class CryptoExtensions
             aes = new RijndaelManaged
             {
                 Key = baseKey,
-                IV = addedKey ? useKey.XorBytes(baseKey) : useKey
+                IV = addedKey ? useKey.XorBytes(baseKey) : useKey,
+                Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(inputBytes, 0, inputBytes.Length);
@@ -324,8 +325,7 @@ internal static class CryptoExtensions
         var aes = new RijndaelManaged
         {
             Key = baseKey,
-            IV = addedKey ? useKey.XorBytes(baseKey) : useKey,
-            Padding = PaddingMode.None
+            IV = addedKey ? useKey.XorBytes(baseKey) : useKey
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
         cs.Write(inputBytes, 0, inputBytes.Length);
@@ -339,7 +339,8 @@ internal static class CryptoExtensions
             aes = new RijndaelManaged
             {
                 Key = baseKey,
-                IV = addedKey ? useKey.XorBytes(baseKey) : useKey
+                IV = addedKey ? useKey.XorBytes(baseKey) : useKey,
+                Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(inputBytes, 0, inputBytes.Length);
@@ -425,8 +426,7 @@ internal static class CryptoExtensions
         var aes = new RijndaelManaged
         {
             Key = usedKey,
-            IV = inVI,
-            Padding = PaddingMode.None
+            IV = inVI
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
         cs.Write(inputBytes, 0, inputBytes.Length);
@@ -440,7 +440,8 @@ internal static class CryptoExtensions
             aes = new RijndaelManaged
             {
                 Key = usedKey,
-                IV = inVI
+                IV = inVI,
+                Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(inputBytes, 0, inputBytes.Length);
@@ -463,8 +464,7 @@ internal static class CryptoExtensions
         var aes = new RijndaelManaged
         {
             Key = usedKey,
-            IV = inVI,
-            Padding = PaddingMode.None
+            IV = inVI
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
         cs.Write(inputBytes, 0, inputBytes.Length);
@@ -478,7 +478,8 @@ internal static class CryptoExtensions
             aes = new RijndaelManaged
             {
                 Key = usedKey,
-                IV = inVI
+                IV = inVI,
+                Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(inputBytes, 0, inputBytes.Length);

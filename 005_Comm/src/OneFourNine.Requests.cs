@@ -21,8 +21,8 @@ internal sealed class ShipmentPayloadBuilder : DtpCommandBase
 
 		var pinList = new List<byte> ( );
 
-		// Null-conditional chain yields null when any link is missing; zero PINs are dropped.
-		IEnumerable<ulong?> pins = shipment?.Tenant?.Partner?.Customer?.Destination?.Pins?.Where ( x => x != 0 );
+		// Null-conditional chain yields null when any link is missing; null and zero PINs are dropped.
+		IEnumerable<ulong?> pins = shipment?.Tenant?.Partner?.Customer?.Destination?.Pins?.Where ( x => x != null && x != 0 );
 
 		// Barcode containers are skipped; only the first other container's master codes are sent.
 		IEnumerable<string> masterCodes = shipment?.Containers?.FirstOrDefault ( x => x.Sensor != Sensor.Barcode )?.SecurityLock?.MasterCodes;

@@ -25,11 +25,11 @@ internal sealed class ShipmentPayloadBuilder2 : DtpCommandBase
 
         var ret = new List<byte>();
 
-        var pins = shipment?.Tenant?.Partner?.Warehouse?.Pins?.Where(x => x != 0)
+        var pins = shipment?.Tenant?.Partner?.Warehouse?.Pins?.Where(x => x != null && x != 0)
                    ?? Enumerable.Empty<ulong?>();
-        pins = pins.Concat(shipment?.Tenant?.Warehouse?.Pins?.Where(x => x != 0)
+        pins = pins.Concat(shipment?.Tenant?.Warehouse?.Pins?.Where(x => x != null && x != 0)
                            ?? Enumerable.Empty<ulong?>());
-        pins = pins.Concat(shipment?.Tenant?.Partner?.Customer?.Destination?.Pins?.Where(x => x != 0)
+        pins = pins.Concat(shipment?.Tenant?.Partner?.Customer?.Destination?.Pins?.Where(x => x != null && x != 0)
                            ?? Enumerable.Empty<ulong?>());
 
         var lock0 = shipment?.Containers?.FirstOrDefault(x => x.SecurityLock != null)?.SecurityLock;

@@ -48,6 +48,13 @@ namespace PrineVio.NFC.Tests
             using var aes = Aes.Create();
             aes.Key = Locks.SessionKey;
             Assert.Equal(aes.EncryptCbc(Enumerable.Range(0, 16).Select(i => (byte)i).ToArray(), iv, PaddingMode.None), frames.WithCode(17, 30).Single().Data);
+
+            // a command that can't be converted fails the job before anything is written
+            var refused = Launch(Intent("Register").PutExtra(Key(Extra.LockData), Locks.CommonLockData()).PutExtra(Key(Extra.OwnerField), Locks.ContainerTypeLockData(twoFramesInOneCommand: true)));
+            var payload = Locks.Tag(1011, WorkingMode.Production, registered: false);
+            var untouched = Present(payload);
+            Assert.Equal(Result.Canceled, refused.ResultCode);
+            Assert.Equal(payload, untouched.Payload());
         }
 
         [Fact]
@@ -108,6 +115,12 @@ namespace PrineVio.NFC.Tests
             var corrected = Locks.Frames(correctedTag.Payload());
             Assert.Equal(new[] { "17/2", "17/28", "17/11", "17/17", "2/0" }, corrected.Select(f => $"{f.CommandCode[0]}/{f.CommandCode[1]}"));
             Assert.Equal((uint)WorkingMode.Standard, corrected.WithCode(17, 17).Single().DestinationAddress);
+
+            // without a stored pickup, e.g. after a restart, the supply point's working mode is written
+            var unknown = Launch(Intent("CorrectPickup").PutExtra(Key(Extra.LockData), Locks.CommonLockData()).PutExtra(Key(Extra.Seals), Locks.LocationLockData()).PutExtra(Key(Extra.ErpSystemId), 1013));
+            var unknownTag = Present(Locks.Tag(1013, WorkingMode.Sealed));
+            Assert.Equal(1013u, Ok(unknown).SLId);
+            Assert.Equal((uint)WorkingMode.Standard, WorkingModeWritten(unknownTag));
         }
 
         [Fact]

@@ -82,13 +82,18 @@ namespace PrineVio.NFC.Tests
         }
 
         /// <summary>
-        /// A container type whose commands hold one frame that asks for encryption.
+        /// A container type whose commands hold one frame that asks for encryption; when asked, that
+        /// command holds a second frame behind it, which the conversion refuses.
         /// </summary>
-        public static byte[] ContainerTypeLockData(string equipmentNo = "WASO-120") => Bytes(new ContainerTypeLockData
+        public static byte[] ContainerTypeLockData(string equipmentNo = "WASO-120", bool twoFramesInOneCommand = false)
         {
-            EquipmentNo = equipmentNo,
-            Commands = new List<byte[]> { Frame(17, 24, new byte[] { 1, 2, 3 }), Frame(17, 30, Enumerable.Range(0, 16).Select(i => (byte)i).ToArray(), encrypted: true) }
-        });
+            var encrypted = Frame(17, 30, Enumerable.Range(0, 16).Select(i => (byte)i).ToArray(), encrypted: true);
+            if (twoFramesInOneCommand)
+            {
+                encrypted = encrypted.Concat(Frame(17, 25, new byte[] { 4, 5 })).ToArray();
+            }
+            return Bytes(new ContainerTypeLockData { EquipmentNo = equipmentNo, Commands = new List<byte[]> { Frame(17, 24, new byte[] { 1, 2, 3 }), encrypted } });
+        }
 
         public static byte[] LocationLockData() => Bytes(new LocationLockData
         {

@@ -52,7 +52,14 @@ namespace PrineVio.NFC.Tests
             await Nfc.StartListeningAsync();
             Assert.Same(Nfc.CurrentActivity, NfcAdapter.GetDefaultAdapter(null).ForegroundDispatchActivity);
 
+            // a blank tag ends the wait without lock data
             var vibrations = vibrator.Vibrations.Count;
+            var blank = Communication.Instance.PickupAsync(null, Locks.CommonLockData(), new List<byte[]> { Locks.ContainerTypeLockData() }, provider, "employee 7", Guid.NewGuid(), false, true);
+            Assert.True(SpinWait.SpinUntil(() => vibrator.Vibrations.Count > vibrations, 10000));
+            Nfc.ExtractPayload(new Intent());
+            Assert.Null(await blank);
+
+            vibrations = vibrator.Vibrations.Count;
             var pickup = Communication.Instance.PickupAsync(null, Locks.CommonLockData(), new List<byte[]> { Locks.ContainerTypeLockData() }, provider, "employee 7", Guid.NewGuid(), false, true);
             Assert.True(SpinWait.SpinUntil(() => vibrator.Vibrations.Count > vibrations, 10000));
             var tag = NewTag(Locks.Tag(1012, WorkingMode.Standard));

@@ -84,7 +84,9 @@ namespace PrineVio.NFC.Tests
         [Fact]
         public void ReadyForShippingLoadsTheShipmentFromTheServiceAndReportsEachLock()
         {
-            service.AddShipment(NewShipment("ship-ready", 2101, 2102));
+            var shipment = NewShipment("ship-ready", 2101, 2102);
+            shipment.Tenant.Partner.Customer.Destination.Pins = new List<ulong?> { null, 246810 };
+            service.AddShipment(shipment);
             var activity = Launch("ReadyForShipping", new Shipment { Id = "ship-ready" });
             Assert.Equal(2, Rows(activity).Length);
 
@@ -94,6 +96,7 @@ namespace PrineVio.NFC.Tests
             Assert.True(activity.IsFinishing);
             Assert.Equal((uint)Droid.BO.Enums.WorkingMode.Sealed, WorkingMode(first));
             Assert.Equal((uint)Droid.BO.Enums.WorkingMode.Sealed, WorkingMode(second));
+            Assert.Equal(BitConverter.GetBytes(246810UL), Locks.Frames(first.Payload()).WithCode(17, 13).Single(f => f.Data[1] == 1).Data.Skip(2).Take(8).ToArray());
             Assert.All(Rows(activity), row => Assert.EndsWith("redLedOn", row));
             Assert.Equal(2, service.Posts.Count);
             Assert.All(service.GetShipment("ship-ready").Containers, c => Assert.True(c.IsReady));

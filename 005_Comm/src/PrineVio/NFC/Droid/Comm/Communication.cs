@@ -650,12 +650,16 @@ namespace PrineVio.NFC.Droid.Comm
                             // write log, because the data is successful written in the chip
                             newOrUpdatedLockData.GenerateEvent(_commonLockData, AutoEventCode.CustomerPickupRevoking);
 
-                            // update chip state from the last pickup session
-                            newOrUpdatedLockData.State = LockData.GetStateFromWorkingMode(newOrUpdatedLockData.PickupHandshakeCommand.WorkingMode);
+                            // update chip state from the last pickup session; without one, the
+                            // supply point's working mode was written
+                            newOrUpdatedLockData.State = LockData.GetStateFromWorkingMode(newOrUpdatedLockData.PickupHandshakeCommand?.WorkingMode ?? WorkingMode.Standard);
                             // State, protection class and material number are restored from the
-                            // handshake stored at the last pickup, not taken from the new input.
-                            newOrUpdatedLockData.ProtectionClass = LockData.GetProtectionClassFromGroups(newOrUpdatedLockData.PickupHandshakeCommand.Groups);
-                            newOrUpdatedLockData.MaterialNo = LockData.GetMaterialNumber((int)newOrUpdatedLockData.PickupHandshakeCommand.MaterialTypeLookupId, _commonLockData);
+                            // handshake stored at the last pickup, if any, not taken from the new input.
+                            if (newOrUpdatedLockData.PickupHandshakeCommand != null)
+                            {
+                                newOrUpdatedLockData.ProtectionClass = LockData.GetProtectionClassFromGroups(newOrUpdatedLockData.PickupHandshakeCommand.Groups);
+                                newOrUpdatedLockData.MaterialNo = LockData.GetMaterialNumber((int)newOrUpdatedLockData.PickupHandshakeCommand.MaterialTypeLookupId, _commonLockData);
+                            }
                         }
 
                         RemoveValuesFromNfcSessionContainer(newOrUpdatedLockData.SLId);
@@ -1343,7 +1347,7 @@ namespace PrineVio.NFC.Droid.Comm
                     resultString = resultString.Concat(data).ToList();
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
 
             return resultString;
         }
@@ -1587,8 +1591,8 @@ namespace PrineVio.NFC.Droid.Comm
             CheckModuleLicense();
             ApplicationLogger.LogInfo("NFC data read ready.");
 
-            // read from chip
-            return ndef.CachedNdefMessage.GetRecords()[0].GetPayload();
+            // read from chip; a tag without a message gives null
+            return ndef.CachedNdefMessage?.GetRecords()[0].GetPayload();
         }
 
         private static NdefRecord[] ReadNdefMessage(Ndef ndef)

@@ -153,13 +153,13 @@ namespace PrineVio.NFC.Droid.Comm
 
 			BRIDALIA.Loggers.ApplicationLogger.LogInfo($"intent: {intent}, messages: {messages}, messages count: {messages?.Length}");
 
-			// Only the first record of the first NDEF message is kept. The intent must carry at
-			// least one message with one record.
-			Record = ((NdefMessage)messages[0]).GetRecords()[0];
+			// Only the first record of the first NDEF message is kept. A blank tag carries no
+			// message, so the waiting read ends without a payload.
+			Record = messages?.Length > 0 ? ((NdefMessage)messages[0]).GetRecords()[0] : null;
 
 			BRIDALIA.Loggers.ApplicationLogger.LogInfo($"Record: {Record?.ToString()}");
 
-			ReadedData = Record.GetPayload();
+			ReadedData = Record?.GetPayload() ?? new byte[0];
 
 			// Release the waiting ReadPayloadAsync only after ReadedData is set, so the reader
 			// sees the new payload.
@@ -195,12 +195,13 @@ namespace PrineVio.NFC.Droid.Comm
 				Vibrator.Vibrate(500);
 
 				//We'll be waiting for a touch
-				var waitForTouch = Task.Delay(Timeout.Infinite, ReadingCancellationToken.Token);
+				var waitForTouch = Task.Delay(seconds < 0 ? Timeout.Infinite : seconds * 1000, ReadingCancellationToken.Token);
 				BRIDALIA.Loggers.ApplicationLogger.LogInfo("Infinite loop: Waiting...");
 
 				// ContinueWith runs whether the delay ends by cancellation or not, so this await
 				// completes normally on cancellation instead of throwing TaskCanceledException.
-				// Only ExtractPayload or StopListeningAsync cancelling the token ends the wait.
+				// ExtractPayload or StopListeningAsync cancelling the token ends the wait, or the
+				// given seconds passing; a negative value waits without end.
 				await waitForTouch.ContinueWith(_ => { ManualStopReading = true; });
 
 				if (ReadedData.Length != 0)
@@ -232,6 +233,7 @@ namespace PrineVio.NFC.Droid.Comm
 
 		internal static async Task<bool> WriteTagAsync(byte[] data, int vibrateDuration)
 		{
+			Ndef ndef = null;
 			try
 			{
 				BRIDALIA.Loggers.ApplicationLogger.LogInfo($"START WriteDataAsync");
@@ -244,19 +246,20 @@ namespace PrineVio.NFC.Droid.Comm
 				if (TaggedTag is null)
 					throw new Exception("Tag is null");
 
-				var ndef = GetNdefInstance(TaggedTag);
+				ndef = GetNdefInstance(TaggedTag);
 				BRIDALIA.Loggers.ApplicationLogger.LogInfo($"ndef: {ndef?.ToString()}");
 
 				await ndef.ConnectAsync();
 				BRIDALIA.Loggers.ApplicationLogger.LogInfo($"Connected");
 
-				// The write runs only when the tag is connected and writable. True is returned
-				// either way when no exception occurs.
+				// The write runs only when the tag is connected and writable; otherwise it fails.
 				if (ndef.IsConnected && ndef.IsWritable)
 				{
 					BRIDALIA.Loggers.ApplicationLogger.LogInfo($"Writing new message...");
 					await ndef.WriteNdefMessageAsync(newNdefMessage);
 				}
+				else
+					throw new Exception("Tag is not connected or not writable");
 
 				BRIDALIA.Loggers.ApplicationLogger.LogInfo($"END WriteDataAsync");
 				return true;
@@ -265,6 +268,11 @@ namespace PrineVio.NFC.Droid.Comm
 			{
 				BRIDALIA.Loggers.ApplicationLogger.LogError($"Error on WriteDataAsync", ex);
 				throw;
+			}
+			finally
+			{
+				// The connection is released after every write, so the tag can be connected again.
+				ndef?.Close();
 			}
 		}
 
