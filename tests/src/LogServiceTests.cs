@@ -48,5 +48,16 @@ namespace PrineVio.NFC.Tests
             Assert.True(File.Exists(other));
             Assert.Empty(Directory.GetFiles(folder, "*.zip"));
         }
+
+        [Fact]
+        public void TheLogServiceRecreatedByAndroidWithoutAnIntentStarts()
+        {
+            // Android recreates a sticky service that it killed and starts it with no intent
+            var recreated = new LogService();
+            recreated.OnCreate();
+
+            Assert.Equal(StartCommandResult.Sticky, recreated.OnStartCommand(null, StartCommandFlags.Retry, 1));
+            recreated.OnDestroy();
+        }
     }
 }

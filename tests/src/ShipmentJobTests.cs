@@ -145,9 +145,14 @@ namespace PrineVio.NFC.Tests
             shipment.Containers[1].SecurityLock.Prepared = true;
 
             provider.SaveShipmentOnDisk(shipment);
+            // a backup left by an interrupted save doesn't stop the next save
+            var path = Path.Combine(ShipmentProvider.GetShipmentsPath(), shipment.Id);
+            File.WriteAllText(path + "_1", "an earlier copy");
+            provider.SaveShipmentOnDisk(shipment);
 
             Assert.True(provider.ShipmentExists(shipment.Id));
-            Assert.DoesNotContain("Gitterbox", File.ReadAllText(Path.Combine(ShipmentProvider.GetShipmentsPath(), shipment.Id)));
+            Assert.False(File.Exists(path + "_1"));
+            Assert.DoesNotContain("Gitterbox", File.ReadAllText(path));
             Assert.Equal(JsonConvert.SerializeObject(shipment), JsonConvert.SerializeObject(provider.GetShipmentFromDisk(shipment.Id)));
         }
     }

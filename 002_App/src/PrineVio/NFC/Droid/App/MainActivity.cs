@@ -138,9 +138,8 @@ namespace PrineVio.NFC.Droid.App
             }
             catch (Exception ex)
             {
-                ApplicationLogger.LogError("Error:processing nfc-message");
-
-                throw ex;
+                // Not rethrown: an exception leaving this async void callback would end the app.
+                ApplicationLogger.LogError("Error:processing nfc-message", ex);
             }
         }
 
@@ -488,7 +487,7 @@ namespace PrineVio.NFC.Droid.App
                 req.Timeout = 1500;
                 req.Method = "HEAD";
             
-                req.GetResponse();
+                req.GetResponse().Dispose();
             }
             catch
             {

@@ -129,10 +129,11 @@ namespace PrineVio.NFC.Droid.App.Providers
                 // The file name is the shipment id, which is what ShipmentExists and
                 // GetShipmentFromDisk look up.
                 shipmentPath = Path.Combine(consolidatedShipmentsPath, shipment.Id);
-                if (File.Exists(shipmentPath))
+                if (File.Exists(shipmentPath) && !File.Exists(shipmentPath + "_1"))
                 {
                     // The old file is kept under "_1" until the new one is fully written, so an
-                    // interrupted write leaves a previous copy behind.
+                    // interrupted write leaves a previous copy behind. A copy that an interrupted
+                    // write left is kept, as the file beside it may be incomplete.
                     File.Move(shipmentPath, shipmentPath + "_1"); // This creates a copy of the file in case the application closes while you are writing the file.
                 }
 

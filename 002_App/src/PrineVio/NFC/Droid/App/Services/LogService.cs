@@ -125,8 +125,10 @@ namespace PrineVio.NFC.Droid.App.Services
                 var zipFile = CreateZipFromFile(currentLogFile);
 
 
-                // do the upload 
-                if (ret = UploadFile(zipFile, serverUrl))
+                // do the upload; one failed upload makes the whole result false
+                var uploaded = UploadFile(zipFile, serverUrl);
+                ret = ret && uploaded;
+                if (uploaded)
                 {
                     // The zip is deleted only after a successful upload, so a failed upload leaves
                     // the zip in the log folder until the next zip of that file replaces it.
@@ -180,7 +182,7 @@ namespace PrineVio.NFC.Droid.App.Services
             try
             {
                 Byte[] zippedFile = File.ReadAllBytes(fileName);
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
                 var zippedContent = new ByteArrayContent(zippedFile, 0, zippedFile.Length);
                 httpClient.DefaultRequestHeaders.Add("FileName", Path.GetFileName(fileName) ?? string.Empty);
                 httpClient.DefaultRequestHeaders.Add("SerialNo", MonoAndroid.OS.Build.Serial);
@@ -190,7 +192,6 @@ namespace PrineVio.NFC.Droid.App.Services
                 // Blocks on the request; any non-success status throws and lands in the catch, so
                 // the files are kept for the next cycle.
                 response.Result.EnsureSuccessStatusCode();
-                httpClient.Dispose();
                 ok = true;
             }
             catch (Exception)
@@ -207,9 +208,8 @@ namespace PrineVio.NFC.Droid.App.Services
         /// <returns></returns>
         private Boolean IsFileMatch(String file)
         {
-            // Contains, not StartsWith, is checked on the full path, so a folder name holding the
-            // prefix makes every text file match.
-            return file.Contains(m_LogFilePrefix);
+            // The file name, not the folder, must start with the prefix.
+            return Path.GetFileName(file).StartsWith(m_LogFilePrefix);
         }
 
 
@@ -218,8 +218,9 @@ namespace PrineVio.NFC.Droid.App.Services
         {
             // The folder and prefix are read again on every start command, so a later intent
             // changes what the running loop uploads.
-            m_LogFolder = intent.GetStringExtra(Constants.IntentLogLocation);
-            m_LogFilePrefix = intent.GetStringExtra(Constants.IntentFilePrefix);
+            // Android restarts a killed sticky service with no intent; it then has no folder.
+            m_LogFolder = intent?.GetStringExtra(Constants.IntentLogLocation);
+            m_LogFilePrefix = intent?.GetStringExtra(Constants.IntentFilePrefix);
             if (!m_IsRunning)
             {
                 DoNotSleepAndroidAsync();
@@ -255,10 +256,14 @@ namespace PrineVio.NFC.Droid.App.Services
             // uploads nor posts the next cycle.
             if( m_IsRunning)
             {
-                UploadLogFiles();
-                // 900000 ms is fifteen minutes; the next run is only scheduled after the current
-                // upload finishes, so cycles never overlap.
-                m_Handler.PostDelayed(m_HandlerAction, 900000);
+                // The handler runs on the main looper, so the upload goes to a worker thread.
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    UploadLogFiles();
+                    // 900000 ms is fifteen minutes; the next run is only scheduled after the current
+                    // upload finishes, so cycles never overlap.
+                    m_Handler.PostDelayed(m_HandlerAction, 900000);
+                });
             }
         }
     }
