@@ -72,7 +72,8 @@ namespace PrineVio.NFC.Droid.Utilities
 
                 if (success)
                 {
-                    yield return result.Select(x => x);
+                    // A copy is handed out, as the list is cleared and refilled for the next group.
+                    yield return result.ToList();
                     result.Clear();
                     // Skip past the matched delimiter so none of its elements land in the next
                     // group.
