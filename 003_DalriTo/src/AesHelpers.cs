@@ -73,7 +73,8 @@ internal static class AesHelpers
     crypto.Close();
    }
    byte[] output = stream.ToArray();
-   return Encoding.ASCII.GetString(output);
+   // one byte per char, as ToByteArray wrote it; the zero padding is dropped
+   return Encoding.Latin1.GetString(output).TrimEnd('\0');
     }
 
   internal static byte[] AesEncrypt(this byte[] input, byte[] pass, bool xored) // encrypt
@@ -117,7 +118,6 @@ internal static class AesHelpers
 
     RijndaelManaged rij = new RijndaelManaged { Key = dynamicSalt, };
     rij.IV = xored ? pass.Xor(dynamicSalt) : pass;
-    rij.Padding = PaddingMode.None;
     CryptoStream cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
     cs.Write(input, 0, input.Length);
     try
@@ -129,6 +129,7 @@ internal static class AesHelpers
      ms = new MemoryStream();
      rij = new RijndaelManaged() { Key = dynamicSalt, };
      rij.IV = xored ? pass.Xor(dynamicSalt) : pass;
+     rij.Padding = PaddingMode.None;
      cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
      cs.Write(input, 0, input.Length);
      cs.Close();
@@ -177,7 +178,6 @@ internal static class AesHelpers
 
     RijndaelManaged rij = new RijndaelManaged { Key = dynamicSalt, };
     rij.IV = xored ? pass.Xor(dynamicSalt) : pass;
-    rij.Padding = PaddingMode.None;
     CryptoStream cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
     cs.Write(input, 0, input.Length);
     try
@@ -189,6 +189,7 @@ internal static class AesHelpers
      ms = new MemoryStream();
      rij = new RijndaelManaged() { Key = dynamicSalt, };
      rij.IV = xored ? pass.Xor(dynamicSalt) : pass;
+     rij.Padding = PaddingMode.None;
      cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
      cs.Write(input, 0, input.Length);
      cs.Close();
@@ -254,7 +255,6 @@ internal static class AesHelpers
 
    RijndaelManaged rij = new RijndaelManaged { Key = dynamicSalt, };
    rij.IV = noise;
-    rij.Padding = PaddingMode.None;
     CryptoStream cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
     cs.Write(input, 0, input.Length);
     try
@@ -267,6 +267,7 @@ internal static class AesHelpers
      rij = new RijndaelManaged();
      rij.Key = dynamicSalt;
      rij.IV = noise;
+     rij.Padding = PaddingMode.None;
      cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
      cs.Write(input, 0, input.Length);
      cs.Close();
@@ -285,7 +286,6 @@ internal static class AesHelpers
 
     RijndaelManaged rij = new RijndaelManaged { Key = dynamicSalt, };
     rij.IV = correction;
-    rij.Padding = PaddingMode.None;
     CryptoStream cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
     cs.Write(input, 0, input.Length);
     try
@@ -297,6 +297,7 @@ internal static class AesHelpers
      ms = new MemoryStream();
      rij = new RijndaelManaged { Key = dynamicSalt, };
      rij.IV = correction;
+     rij.Padding = PaddingMode.None;
      cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
      cs.Write(input, 0, input.Length);
      cs.Close();

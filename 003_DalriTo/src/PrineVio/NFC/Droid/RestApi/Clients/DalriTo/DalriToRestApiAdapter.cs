@@ -166,8 +166,8 @@ namespace PrineVio.NFC.Droid.RestApi.Clients.DalriTo
 				{
 					response = this.GetPosContainerBySlId(slId, this.RefreshApiToken());
 				}
-				// Raw body is returned unparsed, whatever the status code of the retried response.
-				result =  response.Content;
+				// Raw body is returned unparsed when the service answers with success; null otherwise.
+				result =  response.IsSuccessStatusCode ? response.Content : null;
 			}
 			catch (Exception exc)
 			{

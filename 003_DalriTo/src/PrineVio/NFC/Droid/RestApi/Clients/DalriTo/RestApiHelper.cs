@@ -24,7 +24,7 @@ namespace PrineVio.NFC.Droid.RestApi.Clients.DalriTo
    }
    public RestApiTargetResponse Get(string uri, string jsonRequest, string apiToken = null)
    {
-    var httpClient = new HttpClient();
+    using var httpClient = new HttpClient();
     httpClient.BaseAddress = new Uri(BaseUri);
     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -36,7 +36,7 @@ namespace PrineVio.NFC.Droid.RestApi.Clients.DalriTo
     SetAuthentication(apiToken, httpClient);
 
     // get http response
-    HttpResponseMessage httpResponse = httpClient.GetAsync(uri).Result;
+    using HttpResponseMessage httpResponse = httpClient.GetAsync(uri).Result;
 
     RestApiTargetResponse retVal = new RestApiTargetResponse(httpResponse);
 
@@ -47,7 +47,7 @@ namespace PrineVio.NFC.Droid.RestApi.Clients.DalriTo
 
   public RestApiTargetResponse Post(string uri, string jsonRequest, string apiToken = null)
    {
-    var httpClient = new HttpClient();
+    using var httpClient = new HttpClient();
     httpClient.BaseAddress = new Uri(BaseUri);
     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -59,7 +59,7 @@ namespace PrineVio.NFC.Droid.RestApi.Clients.DalriTo
     SetAuthentication(apiToken, httpClient);
 
     // get http response
-    HttpResponseMessage httpResponse = httpClient.PostAsync(uri,jsonContent).Result;
+    using HttpResponseMessage httpResponse = httpClient.PostAsync(uri,jsonContent).Result;
 
     RestApiTargetResponse retVal = new RestApiTargetResponse(httpResponse);
 
