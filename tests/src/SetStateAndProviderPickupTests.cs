@@ -52,16 +52,21 @@ namespace PrineVio.NFC.Tests
             await Nfc.StartListeningAsync();
             Assert.Same(Nfc.CurrentActivity, NfcAdapter.GetDefaultAdapter(null).ForegroundDispatchActivity);
 
+            // starts a pickup and waits until its read asks for a tag
+            Task<LockData> StartPickup()
+            {
+                var vibrations = vibrator.Vibrations.Count;
+                var started = Communication.Instance.PickupAsync(null, Locks.CommonLockData(), new List<byte[]> { Locks.ContainerTypeLockData() }, provider, "employee 7", Guid.NewGuid(), false, true);
+                Assert.True(SpinWait.SpinUntil(() => vibrator.Vibrations.Count > vibrations, 10000));
+                return started;
+            }
+
             // a blank tag ends the wait without lock data
-            var vibrations = vibrator.Vibrations.Count;
-            var blank = Communication.Instance.PickupAsync(null, Locks.CommonLockData(), new List<byte[]> { Locks.ContainerTypeLockData() }, provider, "employee 7", Guid.NewGuid(), false, true);
-            Assert.True(SpinWait.SpinUntil(() => vibrator.Vibrations.Count > vibrations, 10000));
+            var blank = StartPickup();
             Nfc.ExtractPayload(new Intent());
             Assert.Null(await blank);
 
-            vibrations = vibrator.Vibrations.Count;
-            var pickup = Communication.Instance.PickupAsync(null, Locks.CommonLockData(), new List<byte[]> { Locks.ContainerTypeLockData() }, provider, "employee 7", Guid.NewGuid(), false, true);
-            Assert.True(SpinWait.SpinUntil(() => vibrator.Vibrations.Count > vibrations, 10000));
+            var pickup = StartPickup();
             var tag = NewTag(Locks.Tag(1012, WorkingMode.Standard));
             Nfc.SetTag(tag);
             Nfc.ExtractPayload(new Intent().PutExtra(NfcAdapter.ExtraNdefMessages, new IParcelable[] { tag.Message }));
