@@ -155,9 +155,8 @@ namespace BRIDALIA.Loggers
             }
 
             // Create file name for today.
-            string fileName = (LogPrefix) + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
-            string path = Path.Combine(LogFolder, fileName);
-            return path;
+            string fileName = LogPrefix + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
+            return Path.Combine(LogFolder, fileName);
         }
 
         /// <summary>
