@@ -48,10 +48,10 @@ namespace PrineVio.NFC.Droid.Utilities
                 Directory.CreateDirectory(filesDir);
 
             var filePath = Path.Combine(filesDir, fileName);
-            var configFilePath = Path.Combine(filesDir, ".nomedia");
+            var noMediaFilePath = Path.Combine(filesDir, ".nomedia");
 
             // The copy is redone when either file is missing.
-            if (!File.Exists(filePath) || !File.Exists(configFilePath))
+            if (!File.Exists(filePath) || !File.Exists(noMediaFilePath))
             {
                 Stream ins = Application.Context.Resources.OpenRawResource(resourceId);
 
@@ -75,7 +75,7 @@ namespace PrineVio.NFC.Droid.Utilities
 
                 // This is written only after the copy finishes, so a copy that failed midway is
                 // repeated on the next call.
-                System.IO.File.WriteAllText(configFilePath, string.Empty);
+                System.IO.File.WriteAllText(noMediaFilePath, string.Empty);
             }
         }
     }
