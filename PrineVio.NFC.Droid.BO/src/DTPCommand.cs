@@ -88,12 +88,12 @@ namespace PrineVio.NFC.Droid.BO
             this.EncryptionType = EncryptionType.Off;
             // The control byte is the OR of the flag enums, so each enum value has to occupy its
             // own bit.
-            byte commandCommand = (byte)((byte)CommandDirection | (byte)UseSequenceNumber | (byte)EncryptionType | (byte)UseSourceDestinationAddress | (byte)UseTypeOfFrame);
-            outData.Add(commandCommand);
+            byte protocolFormat = (byte)((byte)CommandDirection | (byte)UseSequenceNumber | (byte)EncryptionType | (byte)UseSourceDestinationAddress | (byte)UseTypeOfFrame);
+            outData.Add(protocolFormat);
             if(UseTypeOfFrame == UseTypeOfFrame.On)
             {
                 // The frame-type slot is always written as zero, whatever TypeOfFrame holds.
-                outData.Add((byte)0);
+                outData.Add(0);
             }
             // CommandCode must hold at least two bytes.
             outData.Add(CommandCode[0]);
@@ -170,11 +170,11 @@ namespace PrineVio.NFC.Droid.BO
             {
                 this.EncryptionType = EncryptionType.Off;
             }
-            byte commandCommand = (byte)((byte)CommandDirection | (byte)UseSequenceNumber | (byte)EncryptionType | (byte)UseSourceDestinationAddress | (byte)UseTypeOfFrame);
-            outData.Add(commandCommand);
+            byte protocolFormat = (byte)((byte)CommandDirection | (byte)UseSequenceNumber | (byte)EncryptionType | (byte)UseSourceDestinationAddress | (byte)UseTypeOfFrame);
+            outData.Add(protocolFormat);
             if (UseTypeOfFrame == UseTypeOfFrame.On)
             {
-                outData.Add((byte)0);
+                outData.Add(0);
             }
             outData.Add(CommandCode[0]);
             outData.Add(CommandCode[1]);
@@ -207,10 +207,10 @@ namespace PrineVio.NFC.Droid.BO
             {
                 // Derived from SourceAddress twice, two zero bytes, and the low three bytes of
                 // systemId twice: 4+4+2+3+3 = 16 bytes.
-                var cbcData = BitConverter.GetBytes(SourceAddress).Concat(BitConverter.GetBytes(SourceAddress)).Concat(new byte[2]).Concat(BitConverter.GetBytes(systemId).Take(3)).Concat(BitConverter.GetBytes(systemId).Take(3)).ToArray();
+                var iv = BitConverter.GetBytes(SourceAddress).Concat(BitConverter.GetBytes(SourceAddress)).Concat(new byte[2]).Concat(BitConverter.GetBytes(systemId).Take(3)).Concat(BitConverter.GetBytes(systemId).Take(3)).ToArray();
                 // DataLength still holds the plaintext length. The encrypted block may be longer,
                 // and readers round the length up to 16.
-                outData.AddRange(EncryptionHelper.EncryptArrCBC(Data, null, cbcData));
+                outData.AddRange(EncryptionHelper.EncryptArrCBC(Data, null, iv));
             }
             else
             {

@@ -110,10 +110,9 @@ namespace PrineVio.NFC.Droid.BO
         /// Decodes one frame that still carries its 0x1B 0x02 prefix. Offsets start from the layout
         /// with every optional field present and are shifted down for each absent one.
         /// </summary>
-        public DTPCommand CreateDTPCommand(byte[] commandData)
+        public DTPCommand CreateDTPCommand(byte[] data)
         {
             DTPCommand command;
-            byte[] data = commandData;
             // minimumValueForCRCCheck counts the header bytes after the prefix that the CRC
             // covers: control, code and length is 5, and the frame-type, address and sequence
             // fields add to it.
@@ -130,7 +129,7 @@ namespace PrineVio.NFC.Droid.BO
             command = new DTPCommand();
             command.FullCommandData = data;
 
-            //get commandCommand
+            //get protocolFormat
             command.ProtocolFormat = data[2];
 
             command.CommandDirection = CommandDirection.Request;
@@ -210,14 +209,14 @@ namespace PrineVio.NFC.Droid.BO
             }
             // The CRC sits just before the two-byte end marker, low byte first.
             command.CRC =(UInt16) (data[data.Length - 4] | (data[data.Length - 3] << 8));
-            int mod = (int)command.DataLength;
+            int dataLength = command.DataLength;
             if(command.EncryptionType != EncryptionType.Off)
             {
                 // Encrypted payloads are read rounded up to a 16-byte multiple, for example 5
                 // becomes 16.
-                mod = ((command.DataLength - 1) | 0xf) + 1;
+                dataLength = ((command.DataLength - 1) | 0xf) + 1;
             }
-            command.Data = data.Skip(dataStart).Take(mod).ToArray();
+            command.Data = data.Skip(dataStart).Take(dataLength).ToArray();
 
             // Length and CRC are only verified for plaintext frames. Encrypted frames are returned
             // unchecked.

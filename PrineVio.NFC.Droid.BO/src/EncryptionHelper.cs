@@ -93,14 +93,13 @@ namespace PrineVio.NFC.Droid.BO
         internal static string EncryptStr(this string plainText)
         {
             MemoryStream ms = new MemoryStream();
-            string text = plainText;
             var passwordBytes = GetPwBytes();
             RijndaelManaged algo = new RijndaelManaged();
             algo.Key = passwordBytes;
             algo.IV = passwordBytes.Reverse().ToArray();
             algo.Padding = PaddingMode.Zeros;
             CryptoStream cs = new CryptoStream(ms, algo.CreateEncryptor(), CryptoStreamMode.Write);
-            cs.Write(ConvertToBytes(text), 0, text.Length);
+            cs.Write(ConvertToBytes(plainText), 0, plainText.Length);
             cs.Close();
             return ConvertToString(ms.ToArray(), false, false);
         }

@@ -271,7 +271,7 @@ namespace PrineVio.NFC.Droid.BO
     /// Events are queued with customer number 0 here, and State is not derived from the working
     /// mode.
     /// </summary>
-    public void Update(byte[] fromNfcData, IEnumerable<uint> enumerable, ShipmentState state)
+    public void Update(byte[] fromNfcData, IEnumerable<uint> containerSLIds, ShipmentState state)
     {
       if (fromNfcData == null)
       {
@@ -304,7 +304,7 @@ namespace PrineVio.NFC.Droid.BO
       this.WorkingMode = this.HandshakeCommand.WorkingMode;
 
       // only check against the known containers if a list is given and it is no return
-      if (state != ShipmentState.Return && enumerable != null && !enumerable.Contains(this.SLId))
+      if (state != ShipmentState.Return && containerSLIds != null && !containerSLIds.Contains(this.SLId))
       {
         throw new ContainerNotFoundException(this.SLId.ToString(), $"Der Behälter konnte nicht in der App gefunden werden! Bitte kontaktieren Sie einen Administrator und teilen Sie die Information dem Experten Bernd Hanwacker mit.");
       }

@@ -92,12 +92,12 @@ namespace PrineVio.NFC.Droid.BO.BinaryData
 
         public string GetEquipmentNo(int equipmentId, uint slId)
         {
-            var lst = this.ContainerTypeLookups.FirstOrDefault(x => x.Value == equipmentId);
-            if (lst.Key == null)
+            var containerTypeLookupKeyValue = this.ContainerTypeLookups.FirstOrDefault(x => x.Value == equipmentId);
+            if (containerTypeLookupKeyValue.Key == null)
             {
                 throw new PrineVio.NFC.Droid.BO.Exceptions.ContainerNotRegisteredException(slId.ToString(), "Equipment Nr.");
             }
-            return lst.Key;
+            return containerTypeLookupKeyValue.Key;
         }
     }
 }

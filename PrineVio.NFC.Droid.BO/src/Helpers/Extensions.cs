@@ -80,7 +80,7 @@ namespace PrineVio.NFC.Droid.BO.Helpers
 
 				for (flag = 0; flag < 8; flag++)
 				{
-					crc = ((temp ^ crc) & 1) == 1 ? (UInt16)((UInt16)(crc >> 1) ^ polynom) : (UInt16)(crc >> 1);
+					crc = ((temp ^ crc) & 1) == 1 ? (UInt16)((crc >> 1) ^ polynom) : (UInt16)(crc >> 1);
 					temp >>= 1;
 				}
 			}
