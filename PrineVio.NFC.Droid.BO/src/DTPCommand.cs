@@ -141,10 +141,10 @@ namespace PrineVio.NFC.Droid.BO
 
             // Inserting at index 0 twice yields 0x1B then 0x02, because the second insert goes in
             // front of the first.
-            outData.Insert(0, 0x02);
-            outData.Insert(0, 0x1b);
-            outData.Add(0x1b);
-            outData.Add(0x03);
+            outData.Insert(0, (byte)ControlSequence.STX);
+            outData.Insert(0, (byte)ControlSequence.ESC);
+            outData.Add((byte)ControlSequence.ESC);
+            outData.Add((byte)ControlSequence.ETX);
             return outData.ToArray();
         }
 
@@ -219,10 +219,10 @@ namespace PrineVio.NFC.Droid.BO
             outData.Add((byte)(CRC << 8 >> 8));
             outData.Add((byte)(CRC >> 8));
 
-            outData.Insert(0, 0x02);
-            outData.Insert(0, 0x1b);
-            outData.Add(0x1b);
-            outData.Add(0x03);
+            outData.Insert(0, (byte)ControlSequence.STX);
+            outData.Insert(0, (byte)ControlSequence.ESC);
+            outData.Add((byte)ControlSequence.ESC);
+            outData.Add((byte)ControlSequence.ETX);
             return outData.ToArray();
         }
     }

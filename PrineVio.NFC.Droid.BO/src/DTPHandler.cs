@@ -27,7 +27,7 @@ namespace PrineVio.NFC.Droid.BO
             byte[] protocolData = new byte[] { 0x00, 0x10, 0x01, 0x11, 0x00 }.Concat(endData).ToArray();
             byte[] crc = BitConverter.GetBytes(protocolData.CRC16());
 
-            return new byte[0].Concat(new byte[] { 0x1B, 0x02 }).Concat(protocolData).Concat(crc).Concat(new byte[] { 0x1B, 0x03 }).ToArray();
+            return new byte[0].Concat(new byte[] { (byte)ControlSequence.ESC, (byte)ControlSequence.STX }).Concat(protocolData).Concat(crc).Concat(new byte[] { (byte)ControlSequence.ESC, (byte)ControlSequence.ETX }).ToArray();
         }
 
         /// <summary>
@@ -46,12 +46,12 @@ namespace PrineVio.NFC.Droid.BO
 
             for (int i = 0; i < data.Length; i++) {
                 currentByte = data[i];
-                if (previousByte != 0x1B) {
+                if (previousByte != (byte)ControlSequence.ESC) {
                     outData.Add(currentByte);
                     previousByte = currentByte;
                     continue;
                 }
-                if (currentByte != 0x1B) {
+                if (currentByte != (byte)ControlSequence.ESC) {
                     outData.Add(currentByte);
                     previousByte = currentByte;
                 } else {
@@ -70,7 +70,7 @@ namespace PrineVio.NFC.Droid.BO
         {
             List<DTPCommand> commands = new List<DTPCommand>();
             if (data == null || data.Length < DTPCommand.MinimumCommandLength ||
-                    (data[0] != 0x1B || data[1] != 0x02 || data[data.Length-2] != 0x1B || data[data.Length-1] != 0x03)) {
+                    (data[0] != (byte)ControlSequence.ESC || data[1] != (byte)ControlSequence.STX || data[data.Length-2] != (byte)ControlSequence.ESC || data[data.Length-1] != (byte)ControlSequence.ETX)) {
                 throw new InvalidLengthException();
             }
             // Find command starts and ends
