@@ -78,15 +78,15 @@ namespace PrineVio.NFC.Droid.BO
                 //possible dataframe
                 int byteOfFirstDataLength = 5; //wo typeframe
                 byte protocolFormat = data[2];
-                if ((protocolFormat & 0x80) == 0x80) {
+                if ((protocolFormat & (byte)UseTypeOfFrame.On) == (byte)UseTypeOfFrame.On) {
                     byteOfFirstDataLength = 6; //with typeframe
                 }
                 byte noToAdd = 0;
-                if ((protocolFormat & 0x40) == 0x40) {
+                if ((protocolFormat & (byte)UseSourceDestinationAddress.On) == (byte)UseSourceDestinationAddress.On) {
                     // Bit 0x40 means eight bytes of source and destination addresses.
                     noToAdd = 8;
                 }
-                if ((protocolFormat & 0x02) == 0x02) {
+                if ((protocolFormat & (byte)UseSequenceNumber.On) == (byte)UseSequenceNumber.On) {
                     // Bit 0x02 means a two-byte sequence number after the addresses.
                     noToAdd += 2;
                 }
@@ -133,25 +133,25 @@ namespace PrineVio.NFC.Droid.BO
             command.ProtocolFormat = data[2];
 
             command.CommandDirection = CommandDirection.Request;
-            if ((command.ProtocolFormat & 0x01) == 0x01)
+            if ((command.ProtocolFormat & (byte)CommandDirection.Response) == (byte)CommandDirection.Response)
             {
                 command.CommandDirection = CommandDirection.Response;
             }
 
             command.UseSequenceNumber = UseSequenceNumber.Off;
-            if ((command.ProtocolFormat & 0x02) == 0x02)
+            if ((command.ProtocolFormat & (byte)UseSequenceNumber.On) == (byte)UseSequenceNumber.On)
             {
                 command.UseSequenceNumber = UseSequenceNumber.On;
             }
 
             command.UseSourceDestinationAddress = UseSourceDestinationAddress.Off;
-            if((command.ProtocolFormat & 0x40) == 0x40)
+            if((command.ProtocolFormat & (byte)UseSourceDestinationAddress.On) == (byte)UseSourceDestinationAddress.On)
             {
                 command.UseSourceDestinationAddress = UseSourceDestinationAddress.On;
             }
 
             command.UseTypeOfFrame = UseTypeOfFrame.Off;
-            if((command.ProtocolFormat & 0x80) == 0x80)
+            if((command.ProtocolFormat & (byte)UseTypeOfFrame.On) == (byte)UseTypeOfFrame.On)
             {
                 command.UseTypeOfFrame = UseTypeOfFrame.On;
             }
@@ -171,12 +171,12 @@ namespace PrineVio.NFC.Droid.BO
             }
 
             command.EncryptionType = EncryptionType.Off;
-            if ((command.ProtocolFormat & 0x10) == 0x10)
+            if ((command.ProtocolFormat & (byte)EncryptionType.AES128Bit) == (byte)EncryptionType.AES128Bit)
             {
                 command.EncryptionType = EncryptionType.AES128Bit;
             }
             // Checked after 0x10, so when both bits are set the NFC variant wins.
-            if ((command.ProtocolFormat & 0x20) == 0x20)
+            if ((command.ProtocolFormat & (byte)EncryptionType.AES128Bit_NFC) == (byte)EncryptionType.AES128Bit_NFC)
             {
                 command.EncryptionType = EncryptionType.AES128Bit_NFC;
             }
