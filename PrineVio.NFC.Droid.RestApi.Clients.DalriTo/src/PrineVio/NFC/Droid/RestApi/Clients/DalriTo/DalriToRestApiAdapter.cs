@@ -52,14 +52,14 @@ namespace PrineVio.NFC.Droid.RestApi.Clients.DalriTo
 			try
 			{
 				RestApiTargetResponse response = this.PostShipment(shipment, token);
-				// Only error codes -4 and -1 in a 401 body trigger a new login and a single retry;
-				// any other 401 falls through and yields false.
+				// Only the error codes InvalidToken and TokenExpired in a 401 body trigger a new login
+				// and a single retry; any other 401 falls through and yields false.
 				if (response != null && response.StatusCode == HttpStatusCode.Unauthorized)
 				{
 					//Fehlerbehandlung
 					var responseMessage = JsonConvert.DeserializeObject<DalriToErrorResponseMessage>(response.Content);
 					//Token resetten
-					if ((int)responseMessage.Data.ErrorCode == -4 || (int)responseMessage.Data.ErrorCode == -1)
+					if (responseMessage.Data.ErrorCode == ErrorCode.InvalidToken || responseMessage.Data.ErrorCode == ErrorCode.TokenExpired)
 					{
 						response = this.PostShipment(shipment, this.RefreshApiToken());
 					}
@@ -88,7 +88,7 @@ namespace PrineVio.NFC.Droid.RestApi.Clients.DalriTo
 					//Fehlerbehandlung
 					var responseMessage = JsonConvert.DeserializeObject<DalriToErrorResponseMessage>(response.Content);
 					//Token resetten
-					if ((int)responseMessage.Data.ErrorCode == -4 || (int)responseMessage.Data.ErrorCode == -1)
+					if (responseMessage.Data.ErrorCode == ErrorCode.InvalidToken || responseMessage.Data.ErrorCode == ErrorCode.TokenExpired)
 					{
 						response = this.PostReadyForShippingState(shipment, this.RefreshApiToken());
 					}
@@ -115,7 +115,7 @@ namespace PrineVio.NFC.Droid.RestApi.Clients.DalriTo
 					//Fehlerbehandlung
 					var responseMessage = JsonConvert.DeserializeObject<DalriToErrorResponseMessage>(response.Content);
 					//Token resetten
-					if ((int)responseMessage.Data.ErrorCode == -4 || (int)responseMessage.Data.ErrorCode == -1)
+					if (responseMessage.Data.ErrorCode == ErrorCode.InvalidToken || responseMessage.Data.ErrorCode == ErrorCode.TokenExpired)
 					{
 						response = this.PostReturnShipmentState(shipment, this.RefreshApiToken());
 					}
