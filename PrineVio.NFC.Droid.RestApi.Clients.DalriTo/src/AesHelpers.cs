@@ -24,7 +24,6 @@ internal static class AesHelpers
   internal static string EncryptString(this string input) // Encrypt
     {
    MemoryStream stream = new MemoryStream(); // memory stream
-   string stringUnicode = input; // get the string in the correct type
    if (stringKey == null) // create key if it is not created
     {
     stringKey = StringKeySource.ToByteArray();
@@ -36,7 +35,7 @@ internal static class AesHelpers
    rij.IV = key.Reverse().Take(16).ToArray();
    rij.Padding = PaddingMode.Zeros;
    CryptoStream crypto = new CryptoStream(stream, rij.CreateEncryptor(), CryptoStreamMode.Write);
-   crypto.Write(stringUnicode.ToByteArray(), 0, stringUnicode.Length);
+   crypto.Write(input.ToByteArray(), 0, input.Length);
    crypto.Close();
    return stream.ToArray().ToHex(false, false).Trim();
     }
@@ -197,7 +196,7 @@ internal static class AesHelpers
    return ms.ToArray();
    }
 
-  internal static byte[] AesEncryptWithIv(this byte[] input, byte[] pass, byte[] noise) // encrypt
+  internal static byte[] AesEncryptWithIv(this byte[] input, byte[] pass, byte[] iv) // encrypt
    {
    MemoryStream ms = new  MemoryStream();
    if (noiseKey == null) // salt for key
@@ -207,7 +206,7 @@ internal static class AesHelpers
    byte[] dynamicSalt = pass == null ? noiseKey : pass.Xor(noiseKey);
 
    RijndaelManaged rij = new RijndaelManaged { Key = dynamicSalt, };
-   rij.IV = noise;
+   rij.IV = iv;
    if (input.Length % 16 == 0)
    {
      rij.Padding = PaddingMode.None;
@@ -219,20 +218,20 @@ internal static class AesHelpers
    return ms.ToArray();
    }
 
-  internal static byte[] AesEncryptWithKeyIv(this byte[] input, byte[] pass, byte[] noise, byte[] correction) // encrypt
+  internal static byte[] AesEncryptWithKeyIv(this byte[] input, byte[] pass, byte[] keyMask, byte[] iv) // encrypt
    {
    MemoryStream ms = new  MemoryStream();
    if (noiseKey == null) // salt for key
    {
     noiseKey = NoiseKeySource.HexToBytes();
    }
-   byte[] dynamicSalt = noise == null ? pass == null ? noiseKey : pass : noise.Xor(pass == null ? noiseKey : pass);
+   byte[] dynamicSalt = keyMask == null ? pass == null ? noiseKey : pass : keyMask.Xor(pass == null ? noiseKey : pass);
 
    RijndaelManaged rij = new RijndaelManaged
    {
      Key = dynamicSalt,
    };
-   rij.IV = correction;
+   rij.IV = iv;
    if (input.Length % 16 == 0)
    {
      rij.Padding = PaddingMode.None;
@@ -244,7 +243,7 @@ internal static class AesHelpers
    return ms.ToArray();
    }
 
-  internal static byte[] AesDecryptWithIv(this byte[] input, byte[] pass, byte[] noise) // decrypt
+  internal static byte[] AesDecryptWithIv(this byte[] input, byte[] pass, byte[] iv) // decrypt
    {
    MemoryStream ms = new  MemoryStream();
    if (noiseKey == null) // salt for key
@@ -254,7 +253,7 @@ internal static class AesHelpers
    byte[] dynamicSalt = pass == null ? noiseKey : pass.Xor(noiseKey);
 
    RijndaelManaged rij = new RijndaelManaged { Key = dynamicSalt, };
-   rij.IV = noise;
+   rij.IV = iv;
     CryptoStream cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
     cs.Write(input, 0, input.Length);
     try
@@ -266,7 +265,7 @@ internal static class AesHelpers
      ms = new MemoryStream();
      rij = new RijndaelManaged();
      rij.Key = dynamicSalt;
-     rij.IV = noise;
+     rij.IV = iv;
      rij.Padding = PaddingMode.None;
      cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
      cs.Write(input, 0, input.Length);
@@ -275,17 +274,17 @@ internal static class AesHelpers
    return ms.ToArray();
    }
 
-  internal static byte[] AesDecryptWithKeyIv(this byte[] input, byte[] pass, byte[] noise, byte[] correction) // decrypt
+  internal static byte[] AesDecryptWithKeyIv(this byte[] input, byte[] pass, byte[] keyMask, byte[] iv) // decrypt
    {
    MemoryStream ms = new  MemoryStream();
    if (noiseKey == null) // salt for key
    {
     noiseKey = NoiseKeySource.HexToBytes();
    }
-   byte[] dynamicSalt = noise == null ? pass == null ? noiseKey : pass : noise.Xor(pass == null ? noiseKey : pass);
+   byte[] dynamicSalt = keyMask == null ? pass == null ? noiseKey : pass : keyMask.Xor(pass == null ? noiseKey : pass);
 
     RijndaelManaged rij = new RijndaelManaged { Key = dynamicSalt, };
-    rij.IV = correction;
+    rij.IV = iv;
     CryptoStream cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
     cs.Write(input, 0, input.Length);
     try
@@ -296,7 +295,7 @@ internal static class AesHelpers
     {
      ms = new MemoryStream();
      rij = new RijndaelManaged { Key = dynamicSalt, };
-     rij.IV = correction;
+     rij.IV = iv;
      rij.Padding = PaddingMode.None;
      cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Write);
      cs.Write(input, 0, input.Length);
@@ -321,12 +320,12 @@ internal static class AesHelpers
    return dyn;
    }
 
-  private static string ToHex(this byte[] ba, bool spaces, bool escapeSqnz) // Byte Array to Hex
+  private static string ToHex(this byte[] ba, bool spaces, bool reversed) // Byte Array to Hex
    {
    if (ba == null) throw new ArgumentNullException("ba", "The Byte Array can not be null.");
 
    string hex = string.Empty;
-   if (escapeSqnz)
+   if (reversed)
    {
      for (int i = ba.Length - 1; i >= 0; i--)
       {
@@ -345,10 +344,10 @@ internal static class AesHelpers
    return hex.Trim();
    }
 
-  private static byte[] ToByteArray(this string hex) // string to Byte Array
+  private static byte[] ToByteArray(this string value) // string to Byte Array
    {
-   if (hex == null) throw new ArgumentNullException();
-   char[] array = hex.ToCharArray();
+   if (value == null) throw new ArgumentNullException();
+   char[] array = value.ToCharArray();
    byte[] rst = new byte[array.Length];
    for (int i = 0; i < array.Length; i++) rst[i] = Convert.ToByte(array[i]);
    return rst;
