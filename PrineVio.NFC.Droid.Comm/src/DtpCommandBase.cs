@@ -8,7 +8,7 @@ using PrineVio.NFC.Droid.BO.Retail;
 
 internal abstract class DtpCommandBase
 {
-    internal abstract byte[] CreateTeleControlCommand(Shipment shipment, uint lan);
+    internal abstract byte[] CreateTeleControlCommand(Shipment shipment, uint slId);
 
     protected DtpCommandBase() { }
 

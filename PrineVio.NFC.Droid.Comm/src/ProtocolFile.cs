@@ -13,9 +13,9 @@ internal sealed class ProtocolFile : DtpCommandBase
     /// Creates the content of the allowlist file.
     /// </summary>
     /// <param name="shipment">The shipment.</param>
-    /// <param name="tenantId">The tenant id.</param>
+    /// <param name="slId">The SLId of the lock.</param>
     /// <returns></returns>
-    internal override byte[] CreateTeleControlCommand(Shipment shipment, uint tenantId)
+    internal override byte[] CreateTeleControlCommand(Shipment shipment, uint slId)
     {
         // A null shipment yields an empty file rather than an exception.
         if (shipment is null)

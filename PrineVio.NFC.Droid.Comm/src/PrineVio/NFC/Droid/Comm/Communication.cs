@@ -1621,7 +1621,7 @@ namespace PrineVio.NFC.Droid.Comm
             switch (shipmentState)
             {
                 case ShipmentState.Prepare:
-                    data = new ShipmentPayloadBuilder2().CreateTeleControlCommand(shipment, result.SLId);
+                    data = new PrepareShipmentPayloadBuilder().CreateTeleControlCommand(shipment, result.SLId);
                     break;
                 case ShipmentState.Ready:
                     data = new ShipmentPayloadBuilder().CreateTeleControlCommand(shipment, result.SLId);

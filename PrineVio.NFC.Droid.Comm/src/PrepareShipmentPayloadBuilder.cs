@@ -5,11 +5,11 @@ using PrineVio.NFC.Droid.BO.Enums;
 using PrineVio.NFC.Droid.BO.Helpers;
 using PrineVio.NFC.Droid.BO.Retail;
 
-internal sealed class ShipmentPayloadBuilder2 : DtpCommandBase
+internal sealed class PrepareShipmentPayloadBuilder : DtpCommandBase
 {
     #region ctor.
 
-    public ShipmentPayloadBuilder2()
+    public PrepareShipmentPayloadBuilder()
     {
         // do nothing special here
     }
@@ -18,7 +18,7 @@ internal sealed class ShipmentPayloadBuilder2 : DtpCommandBase
 
     #region implemented abstract members of DtpCommandBase
 
-    internal override byte[] CreateTeleControlCommand(Shipment shipment, uint lan)
+    internal override byte[] CreateTeleControlCommand(Shipment shipment, uint slId)
     {
         if (shipment == null)
             return new byte[0];
@@ -32,9 +32,9 @@ internal sealed class ShipmentPayloadBuilder2 : DtpCommandBase
         pins = pins.Concat(shipment?.Tenant?.Partner?.Customer?.Destination?.Pins?.Where(x => x != null && x != 0)
                            ?? Enumerable.Empty<ulong?>());
 
-        var lock0 = shipment?.Containers?.FirstOrDefault(x => x.SecurityLock != null)?.SecurityLock;
+        var securityLock = shipment?.Containers?.FirstOrDefault(x => x.SecurityLock != null)?.SecurityLock;
 
-        var masterCodes = lock0?.MasterCodes;
+        var masterCodes = securityLock?.MasterCodes;
 
         ret.AddRange(BuildWorkingModeCommand(WorkingMode.Emptied));
 

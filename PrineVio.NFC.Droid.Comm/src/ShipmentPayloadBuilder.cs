@@ -14,7 +14,7 @@ internal sealed class ShipmentPayloadBuilder : DtpCommandBase
 	/// Payload order is fixed: working mode, device info, status, destination PINs, master codes,
 	/// time sync, init; reordering changes the command sequence the device receives.
 	/// </summary>
-	internal override byte [ ] CreateTeleControlCommand ( Shipment shipment , uint timestamp )
+	internal override byte [ ] CreateTeleControlCommand ( Shipment shipment , uint slId )
 	{
 		if ( shipment is null )
 			return Array.Empty<byte> ( );
