@@ -242,12 +242,8 @@ namespace PrineVio.NFC.Droid.Comm
                         // check if registration wich is done on the last status is possible
                         newOrUpdatedLockData.CheckRegistrable(forceRegister);
 
-                        var doWriting = true; // true as default if no value is present
-                        if (writeAllowed != null)
-                            doWriting = writeAllowed; // sets if its read only or read/write
-
                         // do writing only if desired by the application
-                        if (doWriting)
+                        if (writeAllowed)
                         {
                             var stateMachineData = GetCommonLockData(_commonLockData, containerTypeLockData, null, newOrUpdatedLockData, WorkingMode.Neutral);
 
@@ -391,12 +387,8 @@ namespace PrineVio.NFC.Droid.Comm
                         // check if the transaction state is identical
                         newOrUpdatedLockData.CheckSubmitCorrectable();
 
-                        var doWriting = true; // true as default if no value is present
-                        if (writeAllowed != null)
-                            doWriting = writeAllowed; // sets if its read only or read/write
-
                         // do writing only if desired by the application
-                        if (doWriting)
+                        if (writeAllowed)
                         {
                             var newLockDataState = GetSubmitCorrectionLockData(_commonLockData, newOrUpdatedLockData);
                             await WriteData(ndef, newLockDataState);
@@ -469,12 +461,8 @@ namespace PrineVio.NFC.Droid.Comm
                         // check if pickup is possible
                         newOrUpdatedLockData.CheckPickupable(forcePickup);
 
-                        var doWriting = true; // true as default if no value is present
-                        if (writeAllowed != null)
-                            doWriting = writeAllowed; // sets if its read only or read/write
-
                         // do writing only if desired by the application
-                        if (doWriting)
+                        if (writeAllowed)
                         {
                             var stateMachineData = GetCommonLockData(_commonLockData, _containerTypeLockDataItems,
                                 _locationLockData, newOrUpdatedLockData, WorkingMode.Sealed);
@@ -557,12 +545,8 @@ namespace PrineVio.NFC.Droid.Comm
                         // check if pickup is possible
                         newOrUpdatedLockData.CheckPickupable(forcePickup);
 
-                        var doWriting = true; // true as default if no value is present
-                        if (writeAllowed != null)
-                            doWriting = writeAllowed; // sets if its read only or read/write
-
                         // do writing only if desired by the application
-                        if (doWriting)
+                        if (writeAllowed)
                         {
                             var stateMachineData = GetCommonLockData(_commonLockData, _containerTypeLockDataItems,
                                 _locationLockData, newOrUpdatedLockData, WorkingMode.Sealed);
@@ -636,15 +620,11 @@ namespace PrineVio.NFC.Droid.Comm
                         // check if the transaction state is identical
                         newOrUpdatedLockData.CheckPickupCorrectable();
 
-                        var doWriting = true; // true as default if no value is present
-                        if (writeAllowed != null)
-                            doWriting = writeAllowed; // sets if its read only or read/write
-
                         // do writing only if desired by the application
-                        if (doWriting)
+                        if (writeAllowed)
                         {
                             // write corrections commands to chip
-                            var newLockDataState = GetCommonLockData(_commonLockData, newOrUpdatedLockData);
+                            var newLockDataState = GetPickupCorrectionLockData(_commonLockData, newOrUpdatedLockData);
                             await WriteData(ndef, newLockDataState);
 
                             // write log, because the data is successful written in the chip
@@ -748,12 +728,8 @@ namespace PrineVio.NFC.Droid.Comm
                         // update new lock data values
                         newOrUpdatedLockData.Update(lastLockDataState, _commonLockData);
 
-                        var doWriting = true; // true as default if no value is present
-                        if (writeAllowed != null)
-                            doWriting = writeAllowed; // sets if its read only or read/write
-
                         // do unregistration only if desired by application
-                        if (doWriting)
+                        if (writeAllowed)
                         {
                             // perform unregister on chip
                             var newLockDataState = GetCommonLockData(_commonLockData, new ContainerTypeLockData(), null, newOrUpdatedLockData, WorkingMode.Production);
@@ -1033,7 +1009,7 @@ namespace PrineVio.NFC.Droid.Comm
         /// <param name="generalLockData">General boundary container.</param>
         /// <param name="lockData">Reference to the lock data to update on demand.</param>
         /// <returns>Byte array for the Tag.</returns>
-        private byte[] GetCommonLockData(CommonLockData generalLockData, LockData lockData)
+        private byte[] GetPickupCorrectionLockData(CommonLockData generalLockData, LockData lockData)
         {
             IEnumerable<byte[]> resultString = new List<byte[]>();
 
@@ -1041,7 +1017,7 @@ namespace PrineVio.NFC.Droid.Comm
             var generalBoundaryContainer = JsonConvert.DeserializeObject<CommonLockData>(JsonConvert.SerializeObject(generalLockData));
 
             // MERs
-            resultString = resultString.Concat(GetNfcSessionBase64Data(lockData.SLId)).ToArray();
+            resultString = resultString.Concat(GetNfcSessionDtpData(lockData.SLId)).ToArray();
 
             // add handshake
             lockData.PickupHandshakeCommand = GetNfcSessionData(lockData.SLId);
@@ -1172,7 +1148,7 @@ namespace PrineVio.NFC.Droid.Comm
                     // the equipment id of the tag being written.
                     if (command.CommandCode.SequenceEqual(new byte[] { 17, 28 }))
                     {
-                        equipmentContainer.Commands[i] = CreateCommandSetMarker(command, lockData.EquipmentId);
+                        equipmentContainer.Commands[i] = CreateCommandSetSupplyPoint(command, lockData.EquipmentId);
                     }
                     else if (workingMode == WorkingMode.Sealed &&
                              !command.CommandCode.SequenceEqual(new byte[] { 17, 11 }) &&
@@ -1310,7 +1286,7 @@ namespace PrineVio.NFC.Droid.Comm
 
             // The symmetric key comes from the tag's own handshake session data, so frames
             // encrypted here match only that tag and session.
-            var decryptData = new SymmetricEncryption(lockData.HandshakeCommand.SessionData);
+            var encryption = new SymmetricEncryption(lockData.HandshakeCommand.SessionData);
             var resultString = new List<byte>();
 
             try
@@ -1334,7 +1310,7 @@ namespace PrineVio.NFC.Droid.Comm
 
                     // Plain frames are returned unchanged. Frames whose flag bits ask for
                     // encryption are rebuilt with encrypted data.
-                    var data = GetDtpFrameWithDecryptedStatusLoc(item, lockData, decryptData);
+                    var data = GetDtpFrameWithEncryptedData(item, lockData, encryption);
 
                     // check if item is UTC command and the tag time differs
                     if (timeTest && dtpCommand != null && dtpCommand.CommandCode.SequenceEqual(utcCommand))
@@ -1357,9 +1333,9 @@ namespace PrineVio.NFC.Droid.Comm
         /// </summary>
         /// <param name="dtpFrame">Dtp frame to examine.</param>
         /// <param name="lockData">Container informations.</param>
-        /// <param name="decryptData">Encryption object to encrypt data on demand.</param>
+        /// <param name="encryption">Encryption object to encrypt data on demand.</param>
         /// <returns></returns>
-        private byte[] GetDtpFrameWithDecryptedStatusLoc(byte[] dtpFrame, LockData lockData, SymmetricEncryption decryptData)
+        private byte[] GetDtpFrameWithEncryptedData(byte[] dtpFrame, LockData lockData, SymmetricEncryption encryption)
         {
             // Bits 4 and 5 of the protocol format byte at index 2 mark a frame whose data has to
             // be encrypted. If neither bit is set, the frame is passed through untouched.
@@ -1382,15 +1358,15 @@ namespace PrineVio.NFC.Droid.Comm
             // The data is encrypted with the session key, the command's source address and the
             // tag's SystemId. The original frame's DataLength and CRC are copied unchanged after
             // this.
-            var resultString = decryptData.Encrypt(dtpCommand.Data, dtpCommand.SourceAddress, lockData.SystemId);
+            var resultString = encryption.Encrypt(dtpCommand.Data, dtpCommand.SourceAddress, lockData.SystemId);
             var result = new List<byte>();
             try
             {
                 // now encrypt
                 result = new List<byte>()
                 {
-                    27,
-                    2,
+                    (byte)ControlSequence.ESC,
+                    (byte)ControlSequence.STX,
                     dtpCommand.ProtocolFormat
                 };
 
@@ -1415,7 +1391,7 @@ namespace PrineVio.NFC.Droid.Comm
 
                 result = result.Concat(resultString)
                                 .Concat(BitConverter.GetBytes(dtpCommand.CRC))
-                                .Concat(new byte[] { 27, 3 })
+                                .Concat(new byte[] { (byte)ControlSequence.ESC, (byte)ControlSequence.ETX })
                                 .ToList();
             }
             catch (Exception ex)
@@ -1432,7 +1408,7 @@ namespace PrineVio.NFC.Droid.Comm
         /// <param name="command">Command to use as basic command.</param>
         /// <param name="equipmentId">Equipment id to use.</param>
         /// <returns>Changed command.</returns>
-        private byte[] CreateCommandSetMarker(DTPCommand command, int equipmentId)
+        private byte[] CreateCommandSetSupplyPoint(DTPCommand command, int equipmentId)
         {
             // The data is rebuilt as bytes 0 to 5 from the source, then bytes 6 to 9 replaced by
             // the equipment id as 4 bytes, then bytes 10 to 13 from the source. That gives 14
@@ -1442,8 +1418,6 @@ namespace PrineVio.NFC.Droid.Comm
             dataPart.AddRange(BitConverter.GetBytes((uint)equipmentId));
             dataPart.AddRange(command.Data.Skip(10).Take(4));
 
-            var result = dataPart.ToArray();
-
             var writeCommand = new DTPCommand();
             // Whatever command came in, the result is always a 17/28 frame with no addresses,
             // sequence number or type of frame.
@@ -1452,10 +1426,9 @@ namespace PrineVio.NFC.Droid.Comm
             writeCommand.UseSequenceNumber = UseSequenceNumber.Off;
             writeCommand.UseSourceDestinationAddress = UseSourceDestinationAddress.Off;
             writeCommand.UseTypeOfFrame = UseTypeOfFrame.Off;
-            writeCommand.Data = result;
-            command = writeCommand;
+            writeCommand.Data = dataPart.ToArray();
 
-            return command.GetNFCByteArray();
+            return writeCommand.GetNFCByteArray();
         }
 
         /// <summary>
@@ -1472,18 +1445,15 @@ namespace PrineVio.NFC.Droid.Comm
             dataPart.Add(markerMode);
             dataPart.AddRange(command.Data.Skip(34).Take(18));
 
-            var result = dataPart.ToArray();
-
             var writeCommand = new DTPCommand();
             writeCommand.CommandCode = new byte[] { 17, 9 };
             writeCommand.CommandDirection = CommandDirection.Request;
             writeCommand.UseSequenceNumber = UseSequenceNumber.Off;
             writeCommand.UseSourceDestinationAddress = UseSourceDestinationAddress.Off;
             writeCommand.UseTypeOfFrame = UseTypeOfFrame.Off;
-            writeCommand.Data = result;
-            command = writeCommand;
+            writeCommand.Data = dataPart.ToArray();
 
-            return command.GetNFCByteArray();
+            return writeCommand.GetNFCByteArray();
         }
 
         /// <summary>
@@ -1791,7 +1761,7 @@ namespace PrineVio.NFC.Droid.Comm
         /// </summary>
         /// <param name="slId">SLId to find in the nfc session container.</param>
         /// <returns>DTP informations as list of bytes but with DTP delimiters at start and end.</returns>
-        private IList<byte[]> GetNfcSessionBase64Data(uint slId)
+        private IList<byte[]> GetNfcSessionDtpData(uint slId)
         {
             lock (_lockNfcSessionContainerObject)
             {
@@ -1800,12 +1770,12 @@ namespace PrineVio.NFC.Droid.Comm
                     var responses = new List<byte[]>();
 
                     var session = _nfcSessionContainer[slId];
-                    var handshakeId = (uint)session.CustomerLookupId;
+                    var customerLookupId = session.CustomerLookupId;
                     // The data is four zero bytes followed by the low three bytes of
                     // CustomerLookupId in machine byte order. For example, 0x00123456 gives
                     // 0,0,0,0,0x56,0x34,0x12 on a little-endian device, and the highest byte is
                     // dropped.
-                    var data = new byte[] { 0, 0, 0, 0 }.Concat(BitConverter.GetBytes(handshakeId).Take(3)).ToArray();
+                    var data = new byte[] { 0, 0, 0, 0 }.Concat(BitConverter.GetBytes(customerLookupId).Take(3)).ToArray();
 
                     var writeCommandGeneralConfig = new DTPCommand();
                     writeCommandGeneralConfig.CommandCode = new byte[] { 17, 2 };
