@@ -131,23 +131,20 @@ internal static class CryptoExtensions
     {
         MemoryStream mStream = new MemoryStream();
 
-        var inputString = data;
-
-
         if (textKey == null)
         {
             textKey = textKeySource.ConvertToByteArray();
         }
 
-        var k0 = textKey;
+        var key = textKey;
         var aes = new RijndaelManaged
         {
-            Key = k0,
-            IV = k0.Reverse().Take(16).ToArray(),
+            Key = key,
+            IV = key.Reverse().Take(16).ToArray(),
             Padding = PaddingMode.Zeros
         };
         var cs = new CryptoStream(mStream, aes.CreateEncryptor(), CryptoStreamMode.Write);
-        cs.Write(inputString.ConvertToByteArray(), 0, inputString.Length);
+        cs.Write(data.ConvertToByteArray(), 0, data.Length);
         cs.Close();
         return mStream.ToArray().ConvertToString(false, false);
     }
@@ -161,11 +158,11 @@ internal static class CryptoExtensions
             textKey = textKeySource.ConvertToByteArray();
         }
 
-        var k0 = textKey;
+        var key = textKey;
         var aes = new RijndaelManaged
         {
-            Key = k0,
-            IV = k0.Reverse().Take(16).ToArray(),
+            Key = key,
+            IV = key.Reverse().Take(16).ToArray(),
             Padding = PaddingMode.Zeros
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
@@ -179,8 +176,8 @@ internal static class CryptoExtensions
             mStream = new MemoryStream();
             aes = new RijndaelManaged
             {
-                Key = k0,
-                IV = k0.Reverse().Take(16).ToArray(),
+                Key = key,
+                IV = key.Reverse().Take(16).ToArray(),
                 Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
@@ -197,7 +194,6 @@ internal static class CryptoExtensions
     internal static byte[] EncryptWithSelectedKey(this byte[] input, byte[] useKey, bool addedKey)
     {
         MemoryStream mStream = new MemoryStream();
-        var inputBytes = input;
 
         if (primaryKey == null)
         {
@@ -216,13 +212,13 @@ internal static class CryptoExtensions
             IV = addedKey ? useKey.XorBytes(baseKey) : useKey
         };
 
-        if (inputBytes.Length % 16 == 0)
+        if (input.Length % 16 == 0)
         {
             aes.Padding = PaddingMode.None;
         }
 
         var cs = new CryptoStream(mStream, aes.CreateEncryptor(), CryptoStreamMode.Write);
-        cs.Write(inputBytes, 0, inputBytes.Length);
+        cs.Write(input, 0, input.Length);
         cs.Close();
 
         return mStream.ToArray();
@@ -231,7 +227,6 @@ internal static class CryptoExtensions
     internal static byte[] DecryptWithSelectedKey(this byte[] input, byte[] useKey, bool addedKey)
     {
         MemoryStream mStream = new MemoryStream();
-        var inputBytes = input;
 
         if (primaryKey == null)
         {
@@ -250,7 +245,7 @@ internal static class CryptoExtensions
             IV = addedKey ? useKey.XorBytes(baseKey) : useKey
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
-        cs.Write(inputBytes, 0, inputBytes.Length);
+        cs.Write(input, 0, input.Length);
         try
         {
             cs.Close();
@@ -265,7 +260,7 @@ internal static class CryptoExtensions
                 Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
-            cs.Write(inputBytes, 0, inputBytes.Length);
+            cs.Write(input, 0, input.Length);
             cs.Close();
         }
 
@@ -275,7 +270,6 @@ internal static class CryptoExtensions
     internal static byte[] EncryptWithTertiaryKey(this byte[] input, byte[] useKey, bool addedKey)
     {
         MemoryStream mStream = new MemoryStream();
-        var inputBytes = input;
 
         if (tertiaryKey == null)
         {
@@ -294,13 +288,13 @@ internal static class CryptoExtensions
             IV = addedKey ? useKey.XorBytes(baseKey) : useKey
         };
 
-        if (inputBytes.Length % 16 == 0)
+        if (input.Length % 16 == 0)
         {
             aes.Padding = PaddingMode.None;
         }
 
         var cs = new CryptoStream(mStream, aes.CreateEncryptor(), CryptoStreamMode.Write);
-        cs.Write(inputBytes, 0, inputBytes.Length);
+        cs.Write(input, 0, input.Length);
         cs.Close();
 
         return mStream.ToArray();
@@ -309,7 +303,6 @@ internal static class CryptoExtensions
     internal static byte[] DecryptWithTertiaryKey(this byte[] input, byte[] useKey, bool addedKey)
     {
         MemoryStream mStream = new MemoryStream();
-        var inputBytes = input;
 
         if (tertiaryKey == null)
         {
@@ -328,7 +321,7 @@ internal static class CryptoExtensions
             IV = addedKey ? useKey.XorBytes(baseKey) : useKey
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
-        cs.Write(inputBytes, 0, inputBytes.Length);
+        cs.Write(input, 0, input.Length);
         try
         {
             cs.Close();
@@ -343,7 +336,7 @@ internal static class CryptoExtensions
                 Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
-            cs.Write(inputBytes, 0, inputBytes.Length);
+            cs.Write(input, 0, input.Length);
             cs.Close();
         }
 
@@ -357,7 +350,6 @@ internal static class CryptoExtensions
     internal static byte[] EncryptWithIv(this byte[] input, byte[] inKey, byte[] inVI)
     {
         var mStream = new MemoryStream();
-        var inputBytes = input;
 
         if (derivedKey == null)
         {
@@ -371,13 +363,13 @@ internal static class CryptoExtensions
             IV = inVI
         };
 
-        if (inputBytes.Length % 16 == 0)
+        if (input.Length % 16 == 0)
         {
             aes.Padding = PaddingMode.None;
         }
 
         var cs = new CryptoStream(mStream, aes.CreateEncryptor(), CryptoStreamMode.Write);
-        cs.Write(inputBytes, 0, inputBytes.Length);
+        cs.Write(input, 0, input.Length);
         cs.Close();
 
         return mStream.ToArray();
@@ -386,7 +378,6 @@ internal static class CryptoExtensions
     internal static byte[] EncryptWithKeyAndIv(this byte[] input, byte[] inKey, byte[] shipKey, byte[] inVI)
     {
         var mStream = new MemoryStream();
-        var inputBytes = input;
 
         if (derivedKey == null)
         {
@@ -400,13 +391,13 @@ internal static class CryptoExtensions
             IV = inVI
         };
 
-        if (inputBytes.Length % 16 == 0)
+        if (input.Length % 16 == 0)
         {
             aes.Padding = PaddingMode.None;
         }
 
         var cs = new CryptoStream(mStream, aes.CreateEncryptor(), CryptoStreamMode.Write);
-        cs.Write(inputBytes, 0, inputBytes.Length);
+        cs.Write(input, 0, input.Length);
         cs.Close();
 
         return mStream.ToArray();
@@ -415,7 +406,6 @@ internal static class CryptoExtensions
     internal static byte[] DecryptWithIv(this byte[] input, byte[] inKey, byte[] inVI)
     {
         MemoryStream mStream = new MemoryStream();
-        var inputBytes = input;
 
         if (derivedKey == null)
         {
@@ -429,7 +419,7 @@ internal static class CryptoExtensions
             IV = inVI
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
-        cs.Write(inputBytes, 0, inputBytes.Length);
+        cs.Write(input, 0, input.Length);
         try
         {
             cs.Close();
@@ -444,7 +434,7 @@ internal static class CryptoExtensions
                 Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
-            cs.Write(inputBytes, 0, inputBytes.Length);
+            cs.Write(input, 0, input.Length);
             cs.Close();
         }
         return mStream.ToArray();
@@ -453,7 +443,6 @@ internal static class CryptoExtensions
     internal static byte[] DecryptWithKeyAndIv(this byte[] input, byte[] inKey, byte[] shipKey, byte[] inVI)
     {
         MemoryStream mStream = new MemoryStream();
-        var inputBytes = input;
 
         if (derivedKey == null)
         {
@@ -467,7 +456,7 @@ internal static class CryptoExtensions
             IV = inVI
         };
         var cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
-        cs.Write(inputBytes, 0, inputBytes.Length);
+        cs.Write(input, 0, input.Length);
         try
         {
             cs.Close();
@@ -482,7 +471,7 @@ internal static class CryptoExtensions
                 Padding = PaddingMode.None
             };
             cs = new CryptoStream(mStream, aes.CreateDecryptor(), CryptoStreamMode.Write);
-            cs.Write(inputBytes, 0, inputBytes.Length);
+            cs.Write(input, 0, input.Length);
             cs.Close();
         }
         return mStream.ToArray();
