@@ -15,7 +15,7 @@ internal sealed class LocalizedStrings
 
     internal static ResourceManager GetResourceManager()
     {
-        if ((object)resourceManager == null)
+        if (resourceManager == null)
             resourceManager = new ResourceManager("PrineVio.NFC.Droid.App.ac", typeof(LocalizedStrings).Assembly);
         return resourceManager;
     }

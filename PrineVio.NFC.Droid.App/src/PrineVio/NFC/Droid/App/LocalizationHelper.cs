@@ -127,9 +127,8 @@ namespace PrineVio.NFC.Droid.App
         {
 
             var netLanguage = platCulture.LanguageCode;
-            var hardwareLocation = platCulture.LanguageCode;
             // An English language code is mapped to Spanish on this fallback path.
-            if (hardwareLocation == "en")
+            if (platCulture.LanguageCode == "en")
             {
                 netLanguage = "es";
             }

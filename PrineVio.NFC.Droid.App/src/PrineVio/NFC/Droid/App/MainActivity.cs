@@ -251,10 +251,10 @@ namespace PrineVio.NFC.Droid.App
 
                 if (!Enum.TryParse<Command>(comm, out command))
                 {
-                    command = (Command)(-1);
+                    command = Command.None;
                 }
 
-                if(!command.Equals((Command)(-1)))
+                if(!command.Equals(Command.None))
                 {
                     partnerKey = Intent.GetStringExtra(StringResolver.Decode(-1132513684));
 
@@ -358,11 +358,11 @@ namespace PrineVio.NFC.Droid.App
 
                             if (state == -1)
                             {
-                                SetResult(0);
+                                SetResult(Result.Canceled);
                                 Finish();
                             }
 
-                            lockState = (State)(byte)state;
+                            lockState = (State)state;
 
                             break;
                         case Command.ReturnShipment:
@@ -642,7 +642,7 @@ namespace PrineVio.NFC.Droid.App
             }
             else
             {
-                ((Vibrator)GetSystemService(Android.Content.Context.VibratorService)).Vibrate((int)value);
+                ((Vibrator)GetSystemService(Android.Content.Context.VibratorService)).Vibrate(value);
             }
         }
 

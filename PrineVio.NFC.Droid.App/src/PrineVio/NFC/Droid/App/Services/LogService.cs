@@ -3,7 +3,6 @@ using Android.Content;
 using Android.OS;
 using PrineVio.NFC.Droid.App.Helpers;
 using ICSharpCode.SharpZipLib.Zip;
-using MonoAndroid = Android;
 using System;
 using System.IO;
 using System.Linq;
@@ -185,9 +184,8 @@ namespace PrineVio.NFC.Droid.App.Services
                 using var httpClient = new HttpClient();
                 var zippedContent = new ByteArrayContent(zippedFile, 0, zippedFile.Length);
                 httpClient.DefaultRequestHeaders.Add("FileName", Path.GetFileName(fileName) ?? string.Empty);
-                httpClient.DefaultRequestHeaders.Add("SerialNo", MonoAndroid.OS.Build.Serial);
-                var putUrl = url;
-                var response = httpClient.PutAsync(putUrl, zippedContent);
+                httpClient.DefaultRequestHeaders.Add("SerialNo", Build.Serial);
+                var response = httpClient.PutAsync(url, zippedContent);
 
                 // Blocks on the request; any non-success status throws and lands in the catch, so
                 // the files are kept for the next cycle.
