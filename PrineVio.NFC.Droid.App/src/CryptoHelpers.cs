@@ -50,22 +50,22 @@ internal static class CryptoHelpers
         return s.Trim();
     }
 
-    private static byte[] ToCharBytes(this string array)
+    private static byte[] ToCharBytes(this string text)
     {
-        if (array == null)
+        if (text == null)
             throw new ArgumentNullException();
-        var chs = array.ToCharArray();
+        var chs = text.ToCharArray();
         var data = new byte[chs.Length];
         for (var i = 0; i < chs.Length; i++)
             data[i] = Convert.ToByte(chs[i]);
         return data;
     }
 
-    private static byte[] HexToBytes(this string array)
+    private static byte[] HexToBytes(this string hex)
     {
-        if (array == null)
+        if (hex == null)
             throw new ArgumentNullException();
-        var s = array;
+        var s = hex;
         s = s.Replace(" ", string.Empty);
         s = s.Replace("-", string.Empty);
         if (s.Length % 2 != 0)
@@ -76,10 +76,9 @@ internal static class CryptoHelpers
         return result;
     }
 
-    internal static string Encrypt(this string array)
+    internal static string Encrypt(this string text)
     {
         var ms = new MemoryStream();
-        string text = array;
         if (textKeyBytes == null)
             textKeyBytes = textKey.ToCharBytes();
         var key = textKeyBytes;
@@ -93,7 +92,7 @@ internal static class CryptoHelpers
         return ms.ToArray().ToHexString(false, false);
     }
 
-    internal static string Decrypt(this string array)
+    internal static string Decrypt(this string hex)
     {
         var ms = new MemoryStream();
         if (textKeyBytes == null)
@@ -104,7 +103,7 @@ internal static class CryptoHelpers
         rm.IV = key.Reverse().Take(16).ToArray();
         rm.Padding = PaddingMode.Zeros;
         var cs = new CryptoStream(ms, rm.CreateDecryptor(), CryptoStreamMode.Write);
-        cs.Write(array.HexToBytes(), 0, array.Length / 2);
+        cs.Write(hex.HexToBytes(), 0, hex.Length / 2);
         try
         {
             cs.Close();
@@ -117,7 +116,7 @@ internal static class CryptoHelpers
             rm.IV = key.Reverse().Take(16).ToArray();
             rm.Padding = PaddingMode.PKCS7;
             cs = new CryptoStream(ms, rm.CreateDecryptor(), CryptoStreamMode.Write);
-            cs.Write(array.HexToBytes(), 0, array.Length / 2);
+            cs.Write(hex.HexToBytes(), 0, hex.Length / 2);
             cs.Close();
         }
 

@@ -52,7 +52,7 @@ namespace PrineVio.NFC.Droid.App
         IList<byte[]> ownerFields;
         byte[] seals;
 
-        Guid transportId;
+        Guid transactionId;
 
         bool sharedField;
 
@@ -222,8 +222,8 @@ namespace PrineVio.NFC.Droid.App
                             null);
 
             fab = FindViewById<Android.Support.Design.Widget.FloatingActionButton>(Resource.Id.fab);
-            fab.Click -= Cls;
-            fab.Click += Cls;
+            fab.Click -= FabOnClick;
+            fab.Click += FabOnClick;
 
             if (initialized)
             {
@@ -400,8 +400,8 @@ namespace PrineVio.NFC.Droid.App
 
                     ApplicationLogger.LogInfo($"seals: {(seals == null ? "empty" : BitConverter.ToString(seals))}");
 
-                    Guid.TryParse(Intent.GetStringExtra(StringResolver.Decode(-1132514868)), out transportId);
-                    ApplicationLogger.LogInfo($"transactionId: {transportId}");
+                    Guid.TryParse(Intent.GetStringExtra(StringResolver.Decode(-1132514868)), out transactionId);
+                    ApplicationLogger.LogInfo($"transactionId: {transactionId}");
 
                     sharedField = Intent.GetBooleanExtra(StringResolver.Decode(-1132514933), false);
                     ApplicationLogger.LogInfo($"{nameof(sharedField)}: {sharedField}");
@@ -646,7 +646,7 @@ namespace PrineVio.NFC.Droid.App
             }
         }
 
-        void Cls(object sender, EventArgs e)
+        void FabOnClick(object sender, EventArgs e)
         {
             Finish();
         }
@@ -749,16 +749,16 @@ namespace PrineVio.NFC.Droid.App
 
                         break;
                     case Command.Submit:
-                        lockData = await Communication.Instance.SubmitAsync(ndef, lockDataBytes, ownerFields, seals, userKey, transportId, linkedToTms);
+                        lockData = await Communication.Instance.SubmitAsync(ndef, lockDataBytes, ownerFields, seals, userKey, transactionId, linkedToTms);
                         break;
                     case Command.CorrectSubmission:
-                        lockData = await Communication.Instance.CorrectSubmissionAsync(ndef, lockDataBytes, seals, erpSystemId, userKey, transportId, linkedToTms);
+                        lockData = await Communication.Instance.CorrectSubmissionAsync(ndef, lockDataBytes, seals, erpSystemId, userKey, transactionId, linkedToTms);
                         break;
                     case Command.Pickup:
-                        lockData = await Communication.Instance.PickupAsync(ndef, lockDataBytes, ownerFields, seals, userKey, transportId, sharedField, linkedToTms);
+                        lockData = await Communication.Instance.PickupAsync(ndef, lockDataBytes, ownerFields, seals, userKey, transactionId, sharedField, linkedToTms);
                         break;
                     case Command.CorrectPickup:
-                        lockData = await Communication.Instance.CorrectPickupAsync(ndef, lockDataBytes, seals, erpSystemId, userKey, transportId, linkedToTms);
+                        lockData = await Communication.Instance.CorrectPickupAsync(ndef, lockDataBytes, seals, erpSystemId, userKey, transactionId, linkedToTms);
                         break;
                     case Command.Register:
                         lockData = await Communication.Instance.RegisterAsync(ndef, deviceKey, userKey, lockDataBytes, ownerField, linkedToTms, false);
@@ -939,7 +939,7 @@ namespace PrineVio.NFC.Droid.App
                                       $"lockData: {lockDataBytes?.Length}" + Environment.NewLine +
                                       $"ownerField: {ownerField?.Length ?? ownerFields?.Count}" + Environment.NewLine +
                                       $"seal: {seals?.Length}" + Environment.NewLine +
-                                      $"transportId: {transportId.ToString()}" + Environment.NewLine +
+                                      $"transportId: {transactionId.ToString()}" + Environment.NewLine +
                                       $"eRPSystemId: {erpSystemId}" + Environment.NewLine +
                                       $"deviceKey: {deviceKey}" + Environment.NewLine +
                                       $"userKey: {userKey}" + Environment.NewLine +

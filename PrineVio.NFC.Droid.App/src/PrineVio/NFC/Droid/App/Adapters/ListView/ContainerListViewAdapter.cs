@@ -35,7 +35,7 @@ namespace PrineVio.NFC.Droid.App.Adapters.ListView
             {
                 // The containers are copied into a new collection, so later changes to the
                 // caller's list do not reach the adapter.
-                containers.ForEach(AddUser);
+                containers.ForEach(AddContainer);
             }
 
             //Set the ListView context
@@ -160,7 +160,7 @@ namespace PrineVio.NFC.Droid.App.Adapters.ListView
         /// Add container
         /// </summary>
         /// <param name="container"></param>
-        private void AddUser(Container container)
+        private void AddContainer(Container container)
         {
             this.containers.Add(container);
         }
