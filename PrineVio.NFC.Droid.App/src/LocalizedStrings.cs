@@ -30,7 +30,7 @@ internal sealed class LocalizedStrings
         resourceCulture = value;
     }
 
-    internal static string GetResourceText01()
+    internal static string GetContainerTransmittedText()
     {
         return GetResourceManager().GetString("CannotBlockReader", resourceCulture);
     }
@@ -40,92 +40,92 @@ internal sealed class LocalizedStrings
         return GetResourceManager().GetString("CannotSendAPDUError", resourceCulture);
     }
 
-    internal static string GetResourceText03()
+    internal static string GetInvalidArgumentText()
     {
         return GetResourceManager().GetString("EAccessTokenExpiredError", resourceCulture);
     }
 
-    internal static string GetResourceText04()
+    internal static string GetCommunicationFailedText()
     {
         return GetResourceManager().GetString("EAccessTokenExpiredMessage", resourceCulture);
     }
 
-    internal static string GetResourceText05()
+    internal static string GetContainerAlreadyRegisteredText()
     {
         return GetResourceManager().GetString("EAlreadyDonatedError", resourceCulture);
     }
 
-    internal static string GetResourceText06()
+    internal static string GetContainerNotFoundText()
     {
         return GetResourceManager().GetString("EAlreadyDonatedMessage", resourceCulture);
     }
 
-    internal static string GetResourceText07()
+    internal static string GetContainerNotRegisteredText()
     {
         return GetResourceManager().GetString("EDataFileNotFoundError", resourceCulture);
     }
 
-    internal static string GetResourceText08()
+    internal static string GetContainerNotSubmittedText()
     {
         return GetResourceManager().GetString("EDataFileNotFoundMessage", resourceCulture);
     }
 
-    internal static string GetResourceText09()
+    internal static string GetContainerNotVerifiedText()
     {
         return GetResourceManager().GetString("EEncDecFileError", resourceCulture);
     }
 
-    internal static string GetResourceText10()
+    internal static string GetContainerPickupNotCorrectableText()
     {
         return GetResourceManager().GetString("EEncDecFileMessage", resourceCulture);
     }
 
-    internal static string GetResourceText11()
+    internal static string GetContainerSubmissionNotCorrectableText()
     {
         return GetResourceManager().GetString("EExceedBloodBagVolumeError", resourceCulture);
     }
 
-    internal static string GetResourceText12()
+    internal static string GetEquipmentNotFoundText()
     {
         return GetResourceManager().GetString("EExceedBloodBagVolumeMessage", resourceCulture);
     }
 
-    internal static string GetResourceText13()
+    internal static string GetInvalidCrcText()
     {
         return GetResourceManager().GetString("EInvalidAuthService", resourceCulture);
     }
 
-    internal static string GetResourceText14()
+    internal static string GetInvalidDataCrcText()
     {
         return GetResourceManager().GetString("EInvalidBarcodeError", resourceCulture);
     }
 
-    internal static string GetResourceText15()
+    internal static string GetInvalidLengthText()
     {
         return GetResourceManager().GetString("EInvalidBarcodeMessage", resourceCulture);
     }
 
-    internal static string GetResourceText16()
+    internal static string GetInvalidOperationText()
     {
         return GetResourceManager().GetString("EInvalidDataBackendError", resourceCulture);
     }
 
-    internal static string GetResourceText17()
+    internal static string GetInvalidSystemIdText()
     {
         return GetResourceManager().GetString("EInvalidDataBackendMessage", resourceCulture);
     }
 
-    internal static string GetResourceText18()
+    internal static string GetNfcNotSupportedText()
     {
         return GetResourceManager().GetString("EInvalidDataIDTokenError", resourceCulture);
     }
 
-    internal static string GetResourceText19()
+    internal static string GetSLIdMismatchText()
     {
         return GetResourceManager().GetString("EInvalidDataIDTokenMessage", resourceCulture);
     }
 
-    internal static string GetResourceText20()
+    internal static string GetUnlicensedText()
     {
         return GetResourceManager().GetString("EInvalidDataTicketTokenError", resourceCulture);
     }
@@ -135,17 +135,17 @@ internal sealed class LocalizedStrings
         return GetResourceManager().GetString("EInvalidDataTicketTokenMessage", resourceCulture);
     }
 
-    internal static string GetResourceText22()
+    internal static string GetTransmissionFailedText()
     {
         return GetResourceManager().GetString("EInvalidDeviceNameError", resourceCulture);
     }
 
-    internal static string GetResourceText23()
+    internal static string GetRegistrationExpiredText()
     {
         return GetResourceManager().GetString("EInvalidDeviceNameMessage", resourceCulture);
     }
 
-    internal static string GetResourceText24()
+    internal static string GetRegistrationLimitExceededText()
     {
         return GetResourceManager().GetString("EInvalidDeviceNameMessage2", resourceCulture);
     }

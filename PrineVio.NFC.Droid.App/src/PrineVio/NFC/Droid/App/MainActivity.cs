@@ -803,15 +803,15 @@ namespace PrineVio.NFC.Droid.App
             }
             catch (PrineVio.NFC.Droid.BO.Exceptions.UnlicensedException)
             {
-                errorType = LocalizedStrings.GetResourceText20();
+                errorType = LocalizedStrings.GetUnlicensedText();
             }
             catch (PrineVio.NFC.Droid.BO.Exceptions.RegistrationExpiredException)
             {
-                errorType = LocalizedStrings.GetResourceText23();
+                errorType = LocalizedStrings.GetRegistrationExpiredText();
             }
             catch (PrineVio.NFC.Droid.BO.Exceptions.RegistrationLimitExceededException)
             {
-                errorType = LocalizedStrings.GetResourceText24();
+                errorType = LocalizedStrings.GetRegistrationLimitExceededText();
             }
             catch (PrineVio.NFC.Droid.BO.Exceptions.LocalizedException ex)
             {
@@ -855,39 +855,39 @@ namespace PrineVio.NFC.Droid.App
             switch (ex)
             {
                 case ContainerAlreadyRegisteredException exp:
-                    return string.Format(LocalizedStrings.GetResourceText05(), exp.SLId);
+                    return string.Format(LocalizedStrings.GetContainerAlreadyRegisteredText(), exp.SLId);
                 case BO.Exceptions.ArgumentException exp:
-                    return string.Format(LocalizedStrings.GetResourceText03(), exp.Message);
+                    return string.Format(LocalizedStrings.GetInvalidArgumentText(), exp.Message);
                 case CommunicationException exp:
-                    return LocalizedStrings.GetResourceText04();
+                    return LocalizedStrings.GetCommunicationFailedText();
                 case ContainerNotRegisteredException exp:
-                    return string.Format(LocalizedStrings.GetResourceText07(), exp.SLId);
+                    return string.Format(LocalizedStrings.GetContainerNotRegisteredText(), exp.SLId);
                 case ContainerNotSubmittedException exp:
-                    return string.Format(LocalizedStrings.GetResourceText08(), exp.CurrentSLId, exp.Status);
+                    return string.Format(LocalizedStrings.GetContainerNotSubmittedText(), exp.CurrentSLId, exp.Status);
                 case ContainerNotVerifiedException exp:
-                    return string.Format(LocalizedStrings.GetResourceText09(), exp.SLId, exp.Status);
+                    return string.Format(LocalizedStrings.GetContainerNotVerifiedText(), exp.SLId, exp.Status);
                 case ContainerNotFoundException exp:
-                    return string.Format(LocalizedStrings.GetResourceText06(), exp.SLId);
+                    return string.Format(LocalizedStrings.GetContainerNotFoundText(), exp.SLId);
                 case ContainerPickupNotCorrectableException exp:
-                    return string.Format(LocalizedStrings.GetResourceText10(), exp.SLId);
+                    return string.Format(LocalizedStrings.GetContainerPickupNotCorrectableText(), exp.SLId);
                 case ContainerSubmissionNotCorrectableException exp:
-                    return string.Format(LocalizedStrings.GetResourceText11(), exp.SLId);
+                    return string.Format(LocalizedStrings.GetContainerSubmissionNotCorrectableText(), exp.SLId);
                 case EquipmentNotFoundException exp:
-                    return string.Format(LocalizedStrings.GetResourceText12(), exp.EquipmentKey);
+                    return string.Format(LocalizedStrings.GetEquipmentNotFoundText(), exp.EquipmentKey);
                 case InvalidCrcException exp:
-                    return LocalizedStrings.GetResourceText13();
+                    return LocalizedStrings.GetInvalidCrcText();
                 case InvalidDataCrcException exp:
-                    return LocalizedStrings.GetResourceText14();
+                    return LocalizedStrings.GetInvalidDataCrcText();
                 case InvalidLengthException exp:
-                    return LocalizedStrings.GetResourceText15();
+                    return LocalizedStrings.GetInvalidLengthText();
                 case BO.Exceptions.InvalidOperationException exp:
-                    return LocalizedStrings.GetResourceText16();
+                    return LocalizedStrings.GetInvalidOperationText();
                 case InvalidSystemIdException exp:
-                    return string.Format(LocalizedStrings.GetResourceText17(), exp.CurrentSystemId, exp.SystemId);
+                    return string.Format(LocalizedStrings.GetInvalidSystemIdText(), exp.CurrentSystemId, exp.SystemId);
                 case NfcNotSupportedException exp:
-                    return LocalizedStrings.GetResourceText18();
+                    return LocalizedStrings.GetNfcNotSupportedText();
                 case SLIdException exp:
-                    return string.Format(LocalizedStrings.GetResourceText19(), exp.currentSLId, exp.SLId);
+                    return string.Format(LocalizedStrings.GetSLIdMismatchText(), exp.currentSLId, exp.SLId);
             }
 
             return "unknown error";
@@ -917,12 +917,12 @@ namespace PrineVio.NFC.Droid.App
                 {
                     Container container = shipment.Containers.ToList().Find(e => e.SLId == lockData.SLId);
 
-                    DialogHelpers.ShowToast(MessageType.Success, string.Format(LocalizedStrings.GetResourceText01(), (string.IsNullOrEmpty(container.Name)) ? lockData.SLId.ToString() : container.Name), 10000);
+                    DialogHelpers.ShowToast(MessageType.Success, string.Format(LocalizedStrings.GetContainerTransmittedText(), (string.IsNullOrEmpty(container.Name)) ? lockData.SLId.ToString() : container.Name), 10000);
                 }
             }
             else
             {
-                DialogHelpers.ShowToast(MessageType.Error, LocalizedStrings.GetResourceText22(), 10000);
+                DialogHelpers.ShowToast(MessageType.Error, LocalizedStrings.GetTransmissionFailedText(), 10000);
             }
         }
 
