@@ -124,16 +124,16 @@ namespace PrineVio.NFC.Droid.App.Adapters.ListView
             switch (command)
             {
                 case Command.PrepareShipment:
-                    isStateSelected = containers[position].SecurityLock.Prepared ? true : false;
+                    isStateSelected = containers[position].SecurityLock.Prepared;
                     break;
                 case Command.ReadyForShipping:
-                    isStateSelected = containers[position].SecurityLock.Ready ? true : false;
+                    isStateSelected = containers[position].SecurityLock.Ready;
                     break;
                 case Command.ReturnShipment:
-                    isStateSelected = containers[position].SecurityLock.Returned ? true : false;
+                    isStateSelected = containers[position].SecurityLock.Returned;
                     break;
                 case Command.ContainerReturned:
-                    isStateSelected = containers[position].SecurityLock.Returned ? true : false;
+                    isStateSelected = containers[position].SecurityLock.Returned;
                     break;
                 // An unknown command leaves the flag false, so the lamp shows off.
                 default:
