@@ -719,7 +719,7 @@ namespace PrineVio.NFC.Droid.App
 
                         success = shipmentProvider.PrepareShipment(shipment);
                         RemoveContainerFromDeliveryFileIfSuccess(success);
-                        AddErrorMessageIfContainerNotFound(success, lockData);
+                        ShowTransmissionResult(success, lockData);
 
                         SetPrepared(lockData, success);
                         
@@ -727,7 +727,7 @@ namespace PrineVio.NFC.Droid.App
 
                         shipmentProvider.SaveShipmentOnDisk(shipment);
 
-                        DisplayErrorIfNetworkTransmissionError(shipment.IsPrepared);
+                        FinishIfShipmentCompleted(shipment.IsPrepared);
 
                         break;
                     case Command.ReadyForShipping:
@@ -739,13 +739,13 @@ namespace PrineVio.NFC.Droid.App
 
                         success = shipmentProvider.ReadyForShipping(shipment);
                         RemoveContainerFromDeliveryFileIfSuccess(success);
-                        AddErrorMessageIfContainerNotFound(success, lockData);
+                        ShowTransmissionResult(success, lockData);
 
                         SetReady(lockData, success);
 
                         RefreshContainerListView();
 
-                        DisplayErrorIfNetworkTransmissionError(shipment.IsReady);
+                        FinishIfShipmentCompleted(shipment.IsReady);
 
                         break;
                     case Command.Submit:
@@ -777,7 +777,7 @@ namespace PrineVio.NFC.Droid.App
 
                         success = shipmentProvider.ReturnShipment(shipment);
                         RemoveContainerFromDeliveryFileIfSuccess(success);
-                        AddErrorMessageIfContainerNotFound(success, lockData);
+                        ShowTransmissionResult(success, lockData);
 
                         SetReturned(lockData, success);
 
@@ -893,9 +893,9 @@ namespace PrineVio.NFC.Droid.App
             return "unknown error";
         }
 
-        void DisplayErrorIfNetworkTransmissionError(bool successfull)
+        void FinishIfShipmentCompleted(bool completed)
         {
-            if (successfull)
+            if (completed)
             {
                 Finish();
             }
@@ -909,9 +909,9 @@ namespace PrineVio.NFC.Droid.App
             }
         }
 
-        void AddErrorMessageIfContainerNotFound(bool foundContainer, LockData lockData)
+        void ShowTransmissionResult(bool success, LockData lockData)
         {
-            if (foundContainer)
+            if (success)
             {
                 if (shipment != null && shipment.Containers != null && shipment.Containers.Any())
                 {
